@@ -31,7 +31,7 @@ public class HighScoreEntry : MonoBehaviour
         m_place.text = rank.ToString() + ".";
         Debug.Log("DBG: Trying to get entry [first_name]");
         m_name.text = ((string)friend["first_name"]);
-        m_highScore.text = "21";
+        m_highScore.text = GameData.scores[(string)friend["id"]].ToString();
 
         Debug.Log("DBG: Trying to get user[id]");
         Texture newTexture;

@@ -1,0 +1,76 @@
+// Stand-in for Unity's Vector3 (UnityEngine): 3D vector maths; == is true when the difference is shorter than 1e-5, as Unity documents it.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Vector3 : IEquatable<Vector3>
+	{
+		public float x, y, z;
+		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
+
+		public float this[int i]
+		{
+			get { switch (i) { case 0: return x; case 1: return y; case 2: return z; default: throw new IndexOutOfRangeException(); } }
+			set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException(); } }
+		}
+
+		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
+		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
+		public static Vector3 up { get { return new Vector3(0, 1, 0); } }
+		public static Vector3 down { get { return new Vector3(0, -1, 0); } }
+		public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
+		public static Vector3 right { get { return new Vector3(1, 0, 0); } }
+		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
+
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+		public Vector3 normalized { get { return Normalize(this); } }
+		public void Normalize() { this = Normalize(this); }
+
+		public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
+		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
+		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
+		public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
+		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
+		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t); }
+		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
+		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
+		{
+			Vector3 d = target - current; float m = d.magnitude;
+			if (m <= maxDelta || m == 0f) return target;
+			return current + d / m * maxDelta;
+		}
+		public static float Angle(Vector3 from, Vector3 to)
+		{
+			float den = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (den < 1e-15f) return 0f;
+			return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
+		}
+		public static Vector3 Project(Vector3 v, Vector3 onNormal)
+		{
+			float s = onNormal.sqrMagnitude;
+			return s < 1e-15f ? zero : onNormal * (Dot(v, onNormal) / s);
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
+		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
+		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
+
+		public bool Equals(Vector3 o) { return x == o.x && y == o.y && z == o.z; }
+		public override bool Equals(object o) { return o is Vector3 v && Equals(v); }
+		public override int GetHashCode() { return HashCode.Combine(x, y, z); }
+		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
+	}
+}

@@ -1,0 +1,156 @@
+// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider and WheelCollider (UnityEngine): shapes known by their world bounds; mesh colliders by their triangles.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Collider : Component
+	{
+		internal static readonly List<Collider> all = new List<Collider>();
+		// made since the last physics step's grid
+		internal static readonly List<Collider> fresh = new List<Collider>();
+		public Collider() { all.Add(this); fresh.Add(this); }
+
+		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
+		public Rigidbody attachedRigidbody
+		{
+			get
+			{
+				for (var t = transform; t != null; t = t._parent) { var rb = t.go.GetComponent<Rigidbody>(); if (rb != null) return rb; }
+				return null;
+			}
+		}
+		/// <summary>World-space axis-aligned bounds of the shape.</summary>
+		public Bounds bounds
+		{
+			get
+			{
+				Bounds local;
+				if (!LocalBox(out local)) return new Bounds(transform.position, Vector3.zero);
+				// the transform is affine: its origin and axes give the box's exact world bounds
+				Transform t = transform;
+				Vector3 o = t.TransformPoint(Vector3.zero), x = t.TransformPoint(Vector3.right) - o, y = t.TransformPoint(Vector3.up) - o, z = t.TransformPoint(Vector3.forward) - o;
+				Vector3 c = local.center, e = local.extents;
+				var size = new Vector3(Math.Abs(x.x) * e.x + Math.Abs(y.x) * e.y + Math.Abs(z.x) * e.z, Math.Abs(x.y) * e.x + Math.Abs(y.y) * e.y + Math.Abs(z.y) * e.z, Math.Abs(x.z) * e.x + Math.Abs(y.z) * e.y + Math.Abs(z.z) * e.z);
+				return new Bounds(o + x * c.x + y * c.y + z * c.z, size * 2f);
+			}
+		}
+		internal virtual bool LocalBox(out Bounds b) { b = default; return false; }
+		/// <summary>Wheels are ray sensors: queries and contacts pass them by.</summary>
+		internal virtual bool solid { get { return true; } }
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+		internal override bool LocalBox(out Bounds b) { b = new Bounds(center, size); return true; }
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		internal override bool LocalBox(out Bounds b)
+		{
+			Vector3 s = transform.lossyScale;
+			float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+			b = new Bounds(center, new Vector3(Div(r, s.x), Div(r, s.y), Div(r, s.z)) * 2f);
+			return true;
+		}
+		static float Div(float a, float b) { return b == 0f ? 0f : Math.Abs(a / b); }
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
+		/// <summary>Axis of the capsule: 0 x, 1 y, 2 z.</summary>
+		public int direction { get; set; } = 1;
+		internal override bool LocalBox(out Bounds b)
+		{
+			var size = Vector3.one * radius * 2f;
+			size[direction] = Math.Max(height, radius * 2f);
+			b = new Bounds(center, size);
+			return true;
+		}
+	}
+
+	public class MeshCollider : Collider
+	{
+		public Mesh sharedMesh { get; set; }
+		internal override bool LocalBox(out Bounds b)
+		{
+			b = sharedMesh != null ? sharedMesh.bounds : default;
+			return sharedMesh != null;
+		}
+		internal Vector3[] WorldVertices()
+		{
+			var v = sharedMesh.verts; var w = new Vector3[v.Length];
+			for (int i = 0; i < v.Length; i++) w[i] = transform.TransformPoint(v[i]);
+			return w;
+		}
+		/// <summary>Nearest front-facing triangle along the ray (as Unity's queries, back faces are not hit).</summary>
+		internal bool RaycastMesh(Vector3 o, Vector3 d, float max, out RaycastHit hit)
+		{
+			hit = default;
+			Vector3[] v = sharedMesh.verts; int[] tris = sharedMesh.tris;
+			Vector3 lo = transform.InverseTransformPoint(o), ld = transform.InverseTransformPoint(o + d) - lo;
+			Vector3 s = transform.lossyScale;
+			bool flip = s.x * s.y * s.z < 0f;
+			float best = max; int found = -1;
+			for (int i = 0; i + 2 < tris.Length; i += 3)
+			{
+				Vector3 v0 = v[tris[i]], e1 = v[tris[i + 1]] - v0, e2 = v[tris[i + 2]] - v0;
+				Vector3 p = Vector3.Cross(ld, e2);
+				float det = Vector3.Dot(e1, p);
+				if (flip ? det >= 0f : det <= 0f) continue;
+				float inv = 1f / det;
+				Vector3 q = lo - v0;
+				float u = Vector3.Dot(q, p) * inv;
+				if (u < 0f || u > 1f) continue;
+				q = Vector3.Cross(q, e1);
+				float w = Vector3.Dot(ld, q) * inv;
+				if (w < 0f || u + w > 1f) continue;
+				float t = Vector3.Dot(e2, q) * inv;
+				if (t < 0f || t > best) continue;
+				best = t; found = i;
+			}
+			if (found < 0) return false;
+			Vector3 a = transform.TransformPoint(v[tris[found]]);
+			Vector3 n = Vector3.Cross(transform.TransformPoint(v[tris[found + 1]]) - a, transform.TransformPoint(v[tris[found + 2]]) - a).normalized;
+			if (Vector3.Dot(n, d) > 0f) n = -n;
+			hit = new RaycastHit { point = o + d * best, normal = n, distance = best, collider = this };
+			return true;
+		}
+	}
+
+	public class WheelCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		const float suspensionDistance = 0.3f;
+		public float motorTorque { get; set; }
+		public float steerAngle { get; set; }
+		internal override bool solid { get { return false; } }
+		internal override bool LocalBox(out Bounds b) { b = new Bounds(center, Vector3.one * radius * 2f); return true; }
+		/// <summary>A ray down from the wheel's centre, as long as the radius and suspension, hits a collider outside the wheel's own body.</summary>
+		public bool isGrounded
+		{
+			get
+			{
+				if (!enabled || !gameObject.activeInHierarchy) return false;
+				Vector3 o = transform.TransformPoint(center), down = -transform.up;
+				float len = (radius + suspensionDistance) * Math.Abs(transform.lossyScale.y) + 0.05f;
+				Rigidbody own = attachedRigidbody;
+				RaycastHit h;
+				foreach (var c in Physics.CandidatesNear(o, o + down * len, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+					if (own == null || c.attachedRigidbody != own)
+						if (Physics.RayHit(c, o, down, len, out h)) return true;
+				return false;
+			}
+		}
+	}
+}
