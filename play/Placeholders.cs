@@ -15,7 +15,6 @@ public static class Placeholders
 	static readonly HashSet<object> prefabs = new HashSet<object>(ReferenceEqualityComparer.Instance);
 	// Game-script placeholders: their own references to game scripts stay unset, so blanks do not nest.
 	static readonly HashSet<object> blanks = new HashSet<object>(ReferenceEqualityComparer.Instance);
-	static readonly bool verbose = Environment.GetEnvironmentVariable("PLAY_VERBOSE") != null;
 
 	public static void Reset()
 	{
@@ -177,15 +176,9 @@ public static class Placeholders
 	}
 
 	/// <summary>A blank object of that type: a child object holding the component, or a blank asset.</summary>
-	static object Make(Type t, Component owner, string name)
+	static object Make(Type t, Component ownerComponent, string name)
 	{
-		object made = MakeBlank(t, owner.gameObject, name);
-		if (verbose) Console.Error.WriteLine("placeholder: " + owner.name + "." + owner.GetType().Name + "." + name + " (" + t.Name + ")" + (made == null ? " none" : ""));
-		return made;
-	}
-
-	static object MakeBlank(Type t, GameObject owner, string name)
-	{
+		var owner = ownerComponent.gameObject;
 		if (t == typeof(GameObject)) return Obj(name, owner.transform);
 		if (t == typeof(Transform)) return Obj(name, owner.transform).transform;
 		if (typeof(Component).IsAssignableFrom(t))

@@ -19,23 +19,23 @@ public class GameController : MonoBehaviour
 
 	// Track settings, copied into TrackNode's statics at the start of each run.
 	[SerializeField]
-	private float nodeSpacing = 50f;
+	private float nodeSpacing = 30f;
 	[SerializeField]
-	private float width = 40f;
+	private float width = 30f;
 	[SerializeField]
-	private int segmentDivisions = 30;
+	private int segmentDivisions = 12;
 	[SerializeField]
-	private int contourDivisions = 16;
+	private int contourDivisions = 10;
 	[SerializeField]
 	private float maxLocalPitch = 0f;
 	[SerializeField]
 	private float maxGlobalPitch = 0f;
 	[SerializeField]
-	private float maxLocalYaw = 5f;
+	private float maxLocalYaw = 3f;
 	[SerializeField]
 	private AnimationCurve mainContour;
 	[SerializeField]
-	private float maxRoll = 0f;
+	private float maxRoll = 2f;
 	[SerializeField]
 	private float maxHeight = 0.5f;
 

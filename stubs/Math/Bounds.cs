@@ -8,16 +8,13 @@ namespace UnityEngine
 	{
 		Vector3 c, e;
 		public Bounds(Vector3 center, Vector3 size) { c = center; e = size * 0.5f; }
-		public Vector3 center { get { return c; } set { c = value; } }
-		public Vector3 size { get { return e * 2f; } set { e = value * 0.5f; } }
+		public Vector3 center { get { return c; } }
+		public Vector3 size { get { return e * 2f; } }
 		public Vector3 extents { get { return e; } set { e = value; } }
-		public Vector3 min { get { return c - e; } set { SetMinMax(value, max); } }
-		public Vector3 max { get { return c + e; } set { SetMinMax(min, value); } }
+		public Vector3 min { get { return c - e; } }
+		public Vector3 max { get { return c + e; } }
 		public void SetMinMax(Vector3 min, Vector3 max) { e = (max - min) * 0.5f; c = min + e; }
 		public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-		public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-		public void Expand(float amount) { e += new Vector3(amount, amount, amount) * 0.5f; }
-		public void Expand(Vector3 amount) { e += amount * 0.5f; }
 		public bool Contains(Vector3 p)
 		{
 			Vector3 a = min, b = max;
@@ -50,7 +47,6 @@ namespace UnityEngine
 			distance = tmin;
 			return true;
 		}
-		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
 		public override string ToString() { return "Center: " + c + ", Extents: " + e; }
 	}
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 		Vector3 n; float d;
 		public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; d = -Vector3.Dot(n, inPoint); }
 		public Vector3 normal { get { return n; } }
-		public float distance { get { return d; } }
 		float Distance(Vector3 p) { return Vector3.Dot(n, p) + d; }
 		public bool GetSide(Vector3 p) { return Distance(p) > 0f; }
 		public bool Raycast(Ray ray, out float enter)

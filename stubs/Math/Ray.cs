@@ -3,10 +3,8 @@ namespace UnityEngine
 {
 	public struct Ray
 	{
-		Vector3 dir;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get { return dir; } set { dir = value.normalized; } }
-		public override string ToString() { return "Origin: " + origin + ", Dir: " + dir; }
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+		public Vector3 origin { get; }
+		public Vector3 direction { get; }
 	}
 }

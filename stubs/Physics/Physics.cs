@@ -120,7 +120,7 @@ namespace UnityEngine
 		static bool MeshNear(MeshCollider mc, Vector3 s0, Vector3 s1, float r)
 		{
 			var area = new Bounds((s0 + s1) * 0.5f, Vector3.zero);
-			area.Encapsulate(s0); area.Encapsulate(s1); area.Expand(r * 2f);
+			area.Encapsulate(s0); area.Encapsulate(s1); area.extents += Vector3.one * r;
 			if (!area.Intersects(mc.bounds)) return false;
 			Vector3[] w = mc.WorldVertices(); int[] tris = mc.sharedMesh.tris;
 			int n = Math.Max(1, (int)Math.Ceiling((s1 - s0).magnitude / Math.Max(r * 0.5f, 1e-3f)));
@@ -161,7 +161,7 @@ namespace UnityEngine
 			var mc = c as MeshCollider;
 			if (mc != null) return MeshNear(mc, s0, s1, r);
 			Bounds g = c.bounds; float t;
-			g.Expand(r * 2f);
+			g.extents += Vector3.one * r;
 			Vector3 d = s1 - s0; float len = d.magnitude;
 			return g.Contains(s0) || (len > 0f && g.IntersectRay(new Ray(s0, d), out t) && t <= len);
 		}
