@@ -417,6 +417,7 @@ public class MissionsManager : MonoBehaviour
 
             PlayerPrefs.SetString("activeMission" + i, ms);
         }
+        PlayerPrefs.Save();
     }
 
     /// <summary>

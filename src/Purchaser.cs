@@ -96,8 +96,6 @@ public class Purchaser : MonoBehaviour, IStoreListener
 		{
 			LoaderEntry entry = DynamicLoader.GetActiveDynamicObjectLoader().curEntry;
 			entry.obj.Unlock();
-			// Unlock does not save; a paid unlock must not be lost.
-			PlayerPrefs.Save();
 			entry.SetUIUnlocked();
 			CharacterMenu.Instance().UpdateUnlockCount();
 		}

@@ -1,0 +1,263 @@
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Job 26: the small parts, each through its own component on a small object built after launch.</summary>
+public class PartsTests : GameTest
+{
+	static T Make<T>(Vector3 position = default) where T : Component
+	{
+		var g = new GameObject(typeof(T).Name);
+		g.transform.position = position;
+		return typeof(T) == typeof(Transform) ? g.GetComponent<T>() : g.AddComponent<T>();
+	}
+
+	static AudioClip Clip(float seconds) { return AudioClip.Create("clip", (int)(44100 * seconds), 1, 44100, false); }
+
+	static void Near(Vector3 expected, Vector3 actual) { Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual); }
+
+	[Fact]
+	public void LerperMovesThenTurnsAndCallsBackOnceBothArrive()
+	{
+		var lerper = Make<Lerper>();   // 5 units and 45 degrees a second
+		int done = 0;
+		lerper.Setup(new Vector3(0, 0, 5), Quaternion.Euler(0, 90, 0), () => done++);
+		lerper.Lerp();
+		Run("wait 0.5");
+		Assert.InRange(lerper.transform.position.z, 2f, 3f);
+		Assert.Equal(Quaternion.identity, lerper.transform.rotation);   // turning starts at 0.6 s
+		Run("wait 2");
+		Assert.Equal(0, done);
+		Run("wait 0.5");
+		Assert.Equal(1, done);
+		Near(new Vector3(0, 0, 5), lerper.transform.position);
+		Near(Vector3.right, lerper.transform.forward);
+	}
+
+	[Fact]
+	public void PointAtFacesItsTargetAndKeepInsidePushesBackThenEasesHome()
+	{
+		var target = Make<Transform>(new Vector3(10, 0, 0));
+		var pointer = Make<PointAt>().Set("targetTransform", target).Set("upReference", Make<Transform>());
+		CameraFollow.leftPlane = new Plane(Vector3.right, new Vector3(-5, 0, 0));
+		CameraFollow.rightPlane = new Plane(Vector3.left, new Vector3(5, 0, 0));
+		var inside = Make<KeepInside>();
+		Run("wait 0.1");
+		Near(Vector3.right, pointer.transform.forward);
+		inside.transform.position = new Vector3(-8, 0, 0);
+		Run("wait 0.02");
+		Near(new Vector3(-5, 0, 0), inside.transform.position);
+		inside.transform.position = new Vector3(1, 0, 0);
+		Run("wait 0.25");
+		Near(new Vector3(0.5f, 0, 0), inside.transform.position);   // 2 units a second back to where it started
+	}
+
+	[Fact]
+	public void BridgePiecesFitTheirSpanAndTheWallItsBox()
+	{
+		var piece = Make<BridgeComponent>();
+		piece.transform.SetParent(Make<Transform>());
+		var end = Make<Transform>(new Vector3(0, 0, 2));
+		end.SetParent(piece.transform);
+		piece.Set("endTransform", end).Set("subdivide", 2);
+		piece.Fit(Vector3.zero, new Vector3(0, 0, 10));
+		// Split in two halves: each stretched from 2 to 5 long, its end marker on the other end of its half.
+		var pieces = piece.transform.parent.GetComponentsInChildren<BridgeComponent>();
+		Assert.Equal(2, pieces.Length);
+		Near(new Vector3(0, 0, 5), pieces[0].transform.position);
+		Near(Vector3.zero, pieces[0].transform.GetChild(0).position);
+		Near(new Vector3(0, 0, 10), pieces[1].transform.position);
+		Near(new Vector3(0, 0, 5), pieces[1].transform.GetChild(0).position);
+		Assert.All(pieces, p => Assert.Equal(2.5f, p.transform.localScale.z, 3));
+
+		var wall = Make<InvisibleWall>();
+		wall.Fit(new Vector3(1, 2, 3), Vector3.right, Vector3.up, 0.5f, 4, 10);
+		Near(new Vector3(1, 2, 3), wall.transform.position);
+		Near(Vector3.right, wall.transform.forward);
+		Near(new Vector3(4, 10, 0.5f), wall.transform.localScale);
+	}
+
+	[Fact]
+	public void BridgeBumpsSoundAtMostEveryFiveUnits()
+	{
+		var bridge = Make<Bridge>().Set("bumpSounds", new[] { Clip(0.1f) });
+		var speaker = Find<AudioSource2D>().GetComponent<AudioSource>();
+		bool Bump(float z) { Run("wait 0.2"); bridge.Bump(new Vector3(0, 0, z)); return speaker.isPlaying; }
+		Assert.True(Bump(0));
+		Assert.False(Bump(4));
+		Assert.True(Bump(6));
+	}
+
+	[Fact]
+	public void CarDoorSwapsItsClipsWhenReversedAndIsSilentAtRest()
+	{
+		// The hinge stand-in does not swing, so only the resting door can be run here.
+		AudioClip min = Clip(1), max = Clip(1);
+		var door = Make<CarDoor>().Set("hingeJoint", Make<HingeJoint>()).Set("audioSource", Make<AudioSource>())
+			.Set("minLimitSound", min).Set("maxLimitSound", max).Set("reverse", true);
+		Run("wait 0.5");
+		Assert.Same(max, Field<AudioClip>(door, "minLimitSound"));
+		Assert.Same(min, Field<AudioClip>(door, "maxLimitSound"));
+		Assert.False(Field<AudioSource>(door, "audioSource").isPlaying);
+	}
+
+	[Fact]
+	public void AudioTimerBeatsEightTimesPerTenSeconds()
+	{
+		var music = Make<AudioSource>();
+		music.clip = Clip(12);
+		music.Play();
+		var speaker = Make<Transform>();
+		var particles = Make<ParticleSystem>();
+		Make<AudioTimer>().Set("audioSource", music).Set("speakerTransforms", new[] { speaker }).Set("particleSystems", new[] { particles });
+		Run("wait 0.1");
+		Assert.Equal(1.5f, speaker.localScale.x);
+		Assert.True(particles.isPlaying);
+		speaker.localScale = Vector3.one;
+		particles.Stop();
+		Run("wait 1");   // the next beat is at 1.264 s
+		Assert.Equal(1f, speaker.localScale.x);
+		Assert.False(particles.isPlaying);
+		Run("wait 0.3");
+		Assert.Equal(1.5f, speaker.localScale.x);
+		Assert.True(particles.isPlaying);
+	}
+
+	[Fact]
+	public void CrateSmokeAndParticleFixStartTheirEffects()
+	{
+		var smoke = Make<Transform>().gameObject;
+		smoke.SetActive(false);
+		var crate = Make<AudioSource>();
+		crate.clip = Clip(1);
+		crate.gameObject.AddComponent<CrateSmoke>().Set("particleSystem", smoke).smokeOn();
+		crate.gameObject.SendMessage("soundOn");   // an animation event
+		Assert.True(smoke.activeSelf);
+		Assert.True(crate.isPlaying);
+
+		var holder = new GameObject("Effect");
+		holder.SetActive(false);
+		var fix = holder.AddComponent<ParticleFix>().Set("particleSystem", holder.AddComponent<ParticleSystem>()).Set("playOnAwake", true);
+		holder.SetActive(true);
+		Assert.True(fix.IsPlaying());
+		fix.Stop();
+		Assert.False(fix.IsPlaying());
+		fix.Play();
+		Assert.True(fix.IsPlaying());
+	}
+
+	[Fact]
+	public void EngineExhaustFollowsStrengthSquaredAndTheEngineShakes()
+	{
+		var exhaust = Make<ParticleSystem>();
+		var engine = Make<Engine>().Set("exhausts", new[] { exhaust }).Set("maxExhaustRate", 40);
+		engine.SetStrength(0.5f);
+		Assert.Equal(10f, exhaust.emission.rate.constantMax);
+		Run("wait 0.1");
+		float angle = Quaternion.Angle(Quaternion.identity, engine.transform.localRotation);
+		Assert.InRange(angle, 0.001f, 10.2f);
+	}
+
+	[Fact]
+	public void ExpandMeshBoundsGrowsItsOwnMeshBounds()
+	{
+		var filter = Make<MeshFilter>();
+		var shared = new Mesh { bounds = new Bounds(Vector3.up, new Vector3(2, 2, 2)) };
+		filter.sharedMesh = shared;
+		filter.gameObject.AddComponent<ExpandMeshBounds>().Set("expansionFactor", 3f);
+		Run("wait 0.1");
+		Near(new Vector3(6, 6, 6), filter.mesh.bounds.size);
+		Near(Vector3.up, filter.mesh.bounds.center);
+		Near(new Vector3(2, 2, 2), shared.bounds.size);
+	}
+
+	[Theory]
+	[InlineData(0f, false, false)]
+	[InlineData(1f, false, true)]
+	[InlineData(1f, true, false)]   // never inside a barn
+	public void ModularPieceStaysByChanceAndNeverInABarn(float probability, bool inBarn, bool kept)
+	{
+		var piece = new GameObject("Piece");
+		if (inBarn)
+		{
+			var barn = new GameObject("Barn");
+			barn.AddComponent<Barn>().enabled = false;
+			piece.transform.SetParent(barn.transform);
+		}
+		piece.AddComponent<ModularPiece>().Set("probability", probability);
+		Run("wait 0.1");
+		Assert.Equal(kept, piece != null);
+	}
+
+	[Fact]
+	public void DestroyAfterAndBreakJointsInActOnTime()
+	{
+		var temporary = Make<DestroyAfter>().Set("after", 1f).gameObject;
+		var joint = Make<FixedJoint>();
+		var breaker = Make<BreakJointsIn>().Set("breakTime", 1f);
+		joint.transform.SetParent(breaker.transform);
+		Run("wait 0.9");
+		Assert.True(temporary != null);
+		Assert.Equal(float.PositiveInfinity, joint.breakForce);
+		Run("wait 0.3");
+		Assert.True(temporary == null);
+		Assert.True(joint == null);   // broken
+	}
+
+	[Fact]
+	public void CoroutinerRunsThroughASceneLoadAndThenRemovesItself()
+	{
+		bool done = false;
+		IEnumerator Routine() { yield return new WaitForSeconds(1); done = true; }
+		Coroutiner.StartCoroutine(Routine());
+		Run("click MenusManager.OnPlay", "wait 0.5");
+		Assert.NotNull(GameController.Instance());
+		Assert.False(done);
+		Run("wait 1");
+		Assert.True(done);
+		Assert.DoesNotContain(Host.SceneObjects, g => g.name == "Coroutiner");
+	}
+
+	[Fact]
+	public void CharacterSplatRigTakesACopyOfTheCharacterOnce()
+	{
+		GameData.tornadoCharacter = Resources.LoadAll("Prefabs/Characters", typeof(LoadedObject)).Cast<LoadedObject>().First(o => o.Id() == "character_cowgirl");
+		var rig = new GameObject("Rig");
+		rig.SetActive(false);
+		var ours = Make<Transform>(new Vector3(0, 1, 0));
+		ours.name = "Main_CTRL";
+		ours.SetParent(rig.transform);
+		rig.AddComponent<CharacterSplatRig>();
+		rig.SetActive(true);
+		Run("wait 0.1");
+		var character = rig.GetComponentInChildren<Character>();
+		Assert.Equal("Cowgirl", character.GetComponent<LoadedObject>().title);
+		Assert.Equal(LayerMask.NameToLayer("DeathSequence"), character.gameObject.layer);
+		Assert.False(character.GetComponent<Animator>().enabled);
+		var theirs = Util.FindChildRecursive(rig.transform, "Main_CTRL");
+		Assert.Same(rig.transform, theirs.parent);   // the character's bone in place of ours
+		Near(new Vector3(0, 1, 0), theirs.localPosition);
+		Assert.True(ours == null);
+		rig.SetActive(false);
+		rig.SetActive(true);
+		Assert.Single(rig.GetComponentsInChildren<Character>());
+	}
+
+	[Fact]
+	public void TestSphereRollsDownTheTrackShowingItsScore()
+	{
+		Run("click MenusManager.OnPlay", "wait 0.1");
+		var text = Make<Text>();
+		var sphere = Make<Rigidbody>(new Vector3(6, 3, 15));
+		sphere.mass = 10;   // the push is meant for a heavy ball
+		sphere.gameObject.AddComponent<ScoreTicker>().Set("scoreText", text);
+		sphere.gameObject.AddComponent<TestSphere>().Set("st", sphere.GetComponent<ScoreTicker>());
+		Run("wait 0.1");
+		Assert.Equal("15", text.text);   // the distance down the track
+		Run("hold UpArrow 1");   // pushed along the track: 8 units in a second
+		Assert.InRange(int.Parse(text.text), 20, 25);
+		NoScriptErrors();
+	}
+}

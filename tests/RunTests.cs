@@ -1,0 +1,238 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Helpers for the run's tests: a run started from the menus' play button, the track's own prefabs
+/// placed ahead of the car as TrackNode places them, a mission to watch, a death by crashes.
+/// </summary>
+public abstract class RunTest : GameTest
+{
+	protected static Car car { get { return Car.Instance(); } }
+	protected static Rigidbody body { get { return car.GetComponent<Rigidbody>(); } }
+	protected static AudioSource music { get { return MusicManager.Instance().GetComponent<AudioSource>(); } }
+
+	/// <summary>The play button, with the first-run tutorials marked done unless the test wants them.</summary>
+	protected void StartRun(bool tutorialsDone = true, float wait = 2f)
+	{
+		if (tutorialsDone)
+			foreach (var key in new[] { "hasDoneTutorial", "hasDoneTornadoTutorial", "hasDoneMissionsTutorial" })
+				PlayerPrefs.SetInt(key, 1);
+		Run("click MenusManager.OnPlay", "wait " + wait);
+	}
+
+	/// <summary>The prefab held in that field of the car's track node, made as TrackNode makes it (pooled
+	/// or instantiated, under the node) `ahead` metres down the track and `side` metres right, 5 m up.</summary>
+	protected GameObject Place(string field, float ahead, float side = 0f, int index = 0)
+	{
+		var node = Field<TrackNode>(car, "curNode");
+		var value = Field<object>(node, field);
+		var prefab = value is GameObject[] list ? list[index] : value as GameObject ?? ((Component)value).gameObject;
+		var position = car.transform.position + TrackNode.forward * ahead + Vector3.Cross(Vector3.up, TrackNode.forward) * side + Vector3.up * 5f;
+		var rotation = Quaternion.LookRotation(TrackNode.forward);
+		var g = prefab.GetComponent<PooledPrefab>() != null ? ObjectPoolManager.CreatePooled(prefab, position, rotation) : Object.Instantiate(prefab, position, rotation);
+		g.transform.SetParent(node.transform);
+		var animal = g.GetComponent<Animal>();
+		if (animal != null) animal.creatorNode = node;
+		return g;
+	}
+
+	/// <summary>Puts a mission of that goal in the first slot, to see it advance.</summary>
+	protected static MissionsManager.Mission Watch(MissionGoal goal)
+	{
+		var mission = new MissionsManager.Mission(goal, MissionScope.GLOBAL, MissionModifier.NONE, 100);
+		Field<MissionsManager.Mission[]>(MissionsManager.Instance(), "activeMissions")[0] = mission;
+		return mission;
+	}
+
+	/// <summary>Full-stop crashes until the tornado has caught the car (a shield picked up on the way only
+	/// delays it), then a second of the death sequence.</summary>
+	protected void Die()
+	{
+		for (int i = 0; i < 150 && !Field<bool>(car, "dying"); i++) Run("click Car.Slow 1", "wait 0.1");
+		Run("wait 1");
+	}
+
+	protected static T Get<T>(object obj, string name) { return Field<T>(obj, name); }
+}
+
+public class RunTests : RunTest
+{
+	[Fact]
+	public void PlayLoadsTheRunWithItsTrackCarAndGameplayMusic()
+	{
+		Run("click MenusManager.OnPlay");
+		Assert.Equal("IntroTransition", music.clip.name);
+		Run("wait 1");
+		Assert.Equal("GameplayLoop", music.clip.name);
+		Assert.Subset(TrackNode.TrackNodes().Where(n => n != null).Select(n => n.number).ToHashSet(), Enumerable.Range(0, 6).ToHashSet());
+		Assert.Equal("vehicle_truck", car.GetComponent<LoadedObject>().Id());
+		Assert.Equal("character_trucker", car.GetComponentsInChildren<Character>().Single().GetComponent<LoadedObject>().Id());
+		Assert.Equal(new Vector2(0f, 3f), new Vector2(car.transform.position.x, car.transform.position.y));
+		Assert.True(car.transform.position.z > 10f);
+		Assert.Same(car.transform, Get<Transform>(Find<CameraFollow>(), "objectToFollow"));
+		Assert.NotNull(GameData.tornadoCharacter);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void DrivingSteersTheCarAndRaisesTheHudScore()
+	{
+		StartRun();
+		int score = int.Parse(Shown("ScoreText"));
+		var right = Vector3.Cross(Vector3.up, TrackNode.forward);
+		Run("hold LeftArrow 0.5");
+		Assert.True(Vector3.Dot(body.velocity, right) < -1f);
+		Run("hold RightArrow 1");
+		Assert.True(Vector3.Dot(body.velocity, right) > 1f);
+		Run("wait 1");
+		Assert.True(int.Parse(Shown("ScoreText")) > score + 20);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void TheScoreIsDistanceTimesTheMultiplierAndTopSpeedRampsWithDistance()
+	{
+		MissionsManager.multiplier = 3;
+		StartRun(wait: 6f);
+		float distance = Get<float>(car, "distance");
+		Assert.InRange(GameData.gamePlayScore, (int)(3f * distance) - 1, (int)(3f * distance));
+		Assert.Equal("3x", Shown("MultiplierText"));
+		Assert.Equal(Mathf.Lerp(15f, 18f, (distance - 50f) / 450f), Get<float>(car, "maxSpeed"), 3);
+	}
+
+	[Fact]
+	public void TheTornadoCatchesTheCrashedCarAndTheContinueMenuShows()
+	{
+		StartRun();
+		Die();
+		Assert.True(Get<bool>(car, "dying"));
+		Assert.False(CameraFollow.locked);
+		Assert.NotNull(Find<DeathScene>());
+		Assert.Equal("Outro", music.clip.name);
+		Assert.Equal(GameData.gamePlayScore.ToString(), Get<Text>(ScreenshotManager.Instance(), "scoreText").text);
+		Assert.Null(Find<ContinueMenu>());
+		Run("click DeathScene.ParentCharacterToCamera");
+		Assert.Equal("3", Shown("KeyCount"));
+		Assert.Equal("1", Shown("KeyCost"));
+		Assert.Null(music.clip);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void PauseStopsTheRunAndListsTheMissions()
+	{
+		StartRun();
+		Run("click PauseButton.OnPressed");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(MissionsManager.Instance().GetActiveMission(0).Stringify().Trim(), Shown("Mission1"));
+		Assert.Equal("1x", Shown("Multiplier"));
+		var position = car.transform.position;
+		Run("wait 1");
+		Assert.Equal(position, car.transform.position);
+		Run("click PauseButton.OnPressed", "wait 0.5");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(Shown("Mission1"));
+		Assert.NotEqual(position, car.transform.position);
+	}
+
+	[Fact]
+	public void TheFirstRunTutorialsPauseTheGameOnceEachAndAreSaved()
+	{
+		StartRun(false, 3f);
+		Assert.Equal(0f, Time.timeScale);
+		Run("wait 0.2", "click PlayerHud.AdvanceTutorialViaButton", "wait 0.1");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, PlayerPrefs.GetInt("hasDoneTutorial"));
+		Run("click Car.Slow 0.1");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal("Crashes will slow you down. / Don't let the tornado catch up!", Shown("TutorialText"));
+		Run("wait 4.1");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, PlayerPrefs.GetInt("hasDoneTornadoTutorial"));
+		Run("click GameController.Reset", "wait 3");
+		Assert.Equal("Press to see Missions List", Shown("TutorialText"));
+		Run("wait 0.2", "click PauseButton.OnPressed");
+		Assert.NotNull(Shown("Mission1"));
+		Run("wait 0.2", "click PauseButton.OnPressed");
+		Assert.Null(Shown("Mission1"));
+		Assert.Equal(0f, Time.timeScale);
+		Run("wait 5.1");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, PlayerPrefs.GetInt("hasDoneMissionsTutorial"));
+		Run("click GameController.Reset", "wait 3");
+		Assert.Equal(1f, Time.timeScale);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void AKeyContinueRevivesTheCarWithARocket()
+	{
+		StartRun();
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera", "click ContinueMenu.KeyContinuePressed", "wait 0.5");
+		Assert.Equal(2, GameData.keyCount);
+		Assert.False(Get<bool>(car, "dying"));
+		Assert.True(Get<bool>(car, "hasRocket"));
+		Assert.True(CameraFollow.locked);
+		Assert.Null(Find<ContinueMenu>());
+		Assert.Null(Find<DeathScene>());
+		Assert.Equal("GameplayLoop", music.clip.name);
+		Run("wait 6");
+		Assert.False(Get<bool>(car, "hasRocket"));
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void EachContinueDoublesTheKeyCost()
+	{
+		StartRun();
+		foreach (var cost in new[] { "1", "2" })
+		{
+			Die();
+			Run("click DeathScene.ParentCharacterToCamera");
+			Assert.Equal(cost, Shown("KeyCost"));
+			Run("click ContinueMenu.KeyContinuePressed", "wait 7");
+		}
+		Assert.Equal(0, GameData.keyCount);
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera", "click ContinueMenu.KeyContinuePressed");
+		Assert.Equal("4", Shown("KeyCost"));
+		Assert.True(Get<bool>(car, "dying"));
+		Assert.Equal(2, GameData.continuesUsed);
+	}
+
+	[Fact]
+	public void ARewardedAdContinuesForFreeOnlyAfterTheFirstDeath()
+	{
+		StartRun();
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera");
+		var menu = Find<ContinueMenu>();
+		Assert.True(Get<Button>(menu, "vidButton").gameObject.activeSelf);
+		Run("click ContinueMenu.RewardedAdPressed", "wait 0.1");
+		Assert.False(Get<bool>(car, "dying"));
+		Assert.Equal(3, GameData.keyCount);
+		Run("wait 7");
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera");
+		Assert.False(Get<Button>(menu, "vidButton").gameObject.activeSelf);
+		Assert.Equal("2", Shown("KeyCost"));
+	}
+
+	[Fact]
+	public void TheCountdownRunsOutIntoTheDeathMenu()
+	{
+		StartRun();
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera", "wait 3.2");
+		var menu = Find<ContinueMenu>();
+		Assert.Equal(0.5f, Get<Image>(menu, "meter").fillAmount, 1);
+		Run("wait 2.6");
+		Assert.False(Get<AudioSource>(menu, "countdownAudio").isPlaying);
+		Run("click ContinueMenu.OpenDeathMenu", "wait 3.1");
+		Assert.NotNull(Find<DeathMenu>());
+		Assert.True(Get<bool>(car, "dying"));
+	}
+}
