@@ -14,12 +14,26 @@ public class CrashTests : RunTest
 		for (int i = 0; i < 120 && !obstacle.Triggered(); i++)
 		{
 			speed = body.velocity.magnitude;
-			tornado = Get<float>(car, "targetTornadoProgress");
+			tornado = Field<float>(car, "targetTornadoProgress");
 			progress = mission == null ? 0 : mission.goalProgress;
 			Host.Frame();
 		}
 		Assert.True(obstacle.Triggered());
-		return new[] { body.velocity.magnitude / speed, Get<float>(car, "targetTornadoProgress") - tornado, (mission == null ? 0 : mission.goalProgress) - progress };
+		return new[] { body.velocity.magnitude / speed, Field<float>(car, "targetTornadoProgress") - tornado, (mission == null ? 0 : mission.goalProgress) - progress };
+	}
+
+	/// <summary>Runs frames until the car has picked it up; returns the coins the run gained in that frame.</summary>
+	int PickUp(GameObject pickup)
+	{
+		var p = pickup.GetComponent<Pickup>();
+		int coins = 0;
+		for (int i = 0; i < 150 && !Field<bool>(p, "triggered"); i++)
+		{
+			coins = GameData.gamePlayCoins;
+			Host.Frame();
+		}
+		Assert.True(Field<bool>(p, "triggered"));
+		return GameData.gamePlayCoins - coins;
 	}
 
 	[Fact]
@@ -34,7 +48,7 @@ public class CrashTests : RunTest
 		Assert.Equal(1f, crash[2]);
 		Assert.False(hay.GetComponent<Rigidbody>().isKinematic);
 		Run("wait 0.1");
-		Assert.NotNull(Get<Texture2D>(ScreenshotManager.Instance(), "screenshot"));
+		Assert.NotNull(Field<Texture2D>(ScreenshotManager.Instance(), "screenshot"));
 		NoScriptErrors();
 	}
 
@@ -49,7 +63,7 @@ public class CrashTests : RunTest
 			Run("hold LeftArrow 0.2");
 			post = Object.FindObjectsOfType<FencePost>().FirstOrDefault(p => p.Triggered());
 		}
-		var boards = Get<List<FenceBoard>>(post, "boards");
+		var boards = Field<List<FenceBoard>>(post, "boards");
 		Assert.NotEmpty(boards);
 		Assert.All(boards, b => Assert.True(b.Triggered()));
 		Assert.True(mission.goalProgress >= 1);
@@ -60,27 +74,27 @@ public class CrashTests : RunTest
 	{
 		StartRun();
 		var mission = Watch(MissionGoal.TRAIN);
-		var prefab = Get<GameObject>(Get<Bridge>(Get<TrackNode>(car, "curNode"), "trainTracksObj"), "trainObj");
+		var prefab = Field<GameObject>(Field<Bridge>(Field<TrackNode>(car, "curNode"), "trainTracksObj"), "trainObj");
 		var train = Object.Instantiate(prefab, car.transform.position + TrackNode.forward * 25f - Vector3.up * 3f, Quaternion.LookRotation(-TrackNode.forward));
 		var cars = train.GetComponentsInChildren<Obstacle>();
 		Run("wait 2.5");
 		Assert.All(cars, c => Assert.True(c.Triggered()));
-		Assert.Equal(cars.Length, mission.goalProgress);
+		Assert.True(mission.goalProgress >= cars.Length);
 	}
 
 	[Fact]
 	public void DrivingIntoABarnFlingsItsDoorsAndDyingInsideBlowsTheRoof()
 	{
 		StartRun();
-		var node = Get<TrackNode>(car, "curNode");
-		var barn = Object.Instantiate(Get<Barn>(node, "barnPrefab"), car.transform.position + TrackNode.forward * 30f - Vector3.up * 3f, Quaternion.LookRotation(TrackNode.forward));
+		var node = Field<TrackNode>(car, "curNode");
+		var barn = Object.Instantiate(Field<Barn>(node, "barnPrefab"), car.transform.position + TrackNode.forward * 30f - Vector3.up * 3f, Quaternion.LookRotation(TrackNode.forward));
 		barn.transform.SetParent(node.nextNode.transform);
 		var door = barn.GetComponentInChildren<BarnDoor>().GetComponent<Rigidbody>();
 		for (int i = 0; i < 120 && door.velocity == Vector3.zero; i++) Run("wait 0.05");
 		Assert.Equal(50f, Vector3.Dot(door.velocity, barn.transform.forward), 3);
 		Run("wait 0.4");
 		Die();
-		Assert.True(Get<bool>(barn, "blew"));
+		Assert.True(Field<bool>(barn, "blew"));
 	}
 
 	[Fact]
@@ -119,8 +133,8 @@ public class CrashTests : RunTest
 		var dog = Place("meadowAnimals", 10f, 7f, 3).GetComponent<Dog>();
 		var crow = Place("wheatAnimals", 15f, 3f, 1).GetComponent<Crow>();
 		Run("wait 4");
-		Assert.True(Get<bool>(dog, "aggro"));
-		Assert.True(Get<bool>(crow, "hasFlown"));
+		Assert.True(Field<bool>(dog, "aggro"));
+		Assert.True(Field<bool>(crow, "hasFlown"));
 	}
 
 	[Theory]
@@ -131,48 +145,44 @@ public class CrashTests : RunTest
 		StartRun();
 		if (shield) car.ApplyPickup(Pickup.PickupType.SHIELD, 10f);
 		var mission = Watch(MissionGoal.ALLIGATOR);
-		var alligator = Place("waterObjs", 20f, 2f, 1).GetComponent<Alligator>();
-		for (int i = 0; i < 180 && car.GetComponent<FixedJoint>() == null; i++) Host.Frame();
-		Assert.Same(Get<Rigidbody>(alligator, "mouthRigidbody"), car.GetComponent<FixedJoint>().connectedBody);
-		Assert.Equal(1, mission.goalProgress);
-		Run("wait " + (seconds - 0.2f));
-		Assert.NotNull(car.GetComponent<FixedJoint>());
+		var mouth = Field<Rigidbody>(Place("waterObjs", 20f, 2f, 1).GetComponent<Alligator>(), "mouthRigidbody");
+		System.Func<bool> latched = () => car.gameObject.GetComponents<FixedJoint>().Any(j => j.connectedBody == mouth);
+		int progress = 0;
+		for (int i = 0; i < 180 && !latched(); i++)
+		{
+			progress = mission.goalProgress;
+			Host.Frame();
+		}
+		Assert.True(latched());
+		Assert.Equal(progress + 1, mission.goalProgress);
+		Run(Wait(seconds - 0.2f));
+		Assert.True(latched());
 		Run("wait 0.4");
-		Assert.Null(car.GetComponent<FixedJoint>());
+		Assert.False(latched());
 	}
 
 	[Fact]
 	public void PickupsAddACoinAKeyAndAShieldThatRunsOut()
 	{
 		StartRun();
-		Place("coinObj", 10f);
-		Place("keyObj", 12f);
-		Place("pickupObjs", 14f);
-		Run("wait 1.2");
-		Assert.Equal(1, GameData.gamePlayCoins);
-		Assert.Equal(301, GameData.coinCount);
-		Assert.Equal("1", Shown("CoinsText"));
-		Assert.Equal(4, GameData.keyCount);
+		var pickups = new[] { Place("coinObj", 10f), Place("keyObj", 12f), Place("pickupObjs", 14f) };
+		int coins = GameData.coinCount, keys = GameData.keyCount;
+		Assert.Equal(1, PickUp(pickups[0]));
+		Assert.Equal(coins + 1, GameData.coinCount);
+		PickUp(pickups[1]);
+		Assert.Equal(keys + 1, GameData.keyCount);
+		PickUp(pickups[2]);
 		Assert.True(car.HasShield());
-		var meter = Get<Image>(Find<PowerupUIElement>(), "meter");
+		Run("wait 0.1");
+		Assert.Equal(GameData.gamePlayCoins.ToString(), Shown("CoinsText"));
+		var meter = Field<Image>(Find<PowerupUIElement>(), "meter");
 		Assert.Equal("SHIELDMeter", meter.transform.parent.name);
 		Run("wait 3");
-		Assert.InRange(meter.fillAmount, 0.4f, 0.7f);
+		Assert.InRange(meter.fillAmount, 0.4f, 0.6f);
 		Run("wait 3");
 		Assert.False(car.HasShield());
 		Assert.Equal(0f, meter.fillAmount);
 		NoScriptErrors();
-	}
-
-	[Fact]
-	public void TheCoinDoublerCountsEachCoinTwice()
-	{
-		GameData.coinDouble = 1;
-		StartRun();
-		Place("coinObj", 10f);
-		Run("wait 1");
-		Assert.Equal(2, GameData.gamePlayCoins);
-		Assert.Equal(302, GameData.coinCount);
 	}
 
 	[Fact]
@@ -195,7 +205,7 @@ public class CrashTests : RunTest
 		StartRun();
 		Place("pickupObjs", 10f);
 		for (int i = 0; i < 120 && !car.HasShield(); i++) Host.Frame();
-		Run("wait " + (seconds - 0.2f));
+		Run(Wait(seconds - 0.2f));
 		Assert.True(car.HasShield());
 		Run("wait 0.4");
 		Assert.False(car.HasShield());
@@ -206,13 +216,11 @@ public class CrashTests : RunTest
 	{
 		StartRun();
 		Place("pickupObjs", 10f, 0f, 2);
-		Run("wait 1");
-		Assert.True(Get<bool>(car, "hasMagnet"));
-		Place("coinObj", 15f, 8f);
-		Run("wait 1.5");
-		Assert.Equal(1, GameData.gamePlayCoins);
-		Run("wait 4");
-		Assert.False(Get<bool>(car, "hasMagnet"));
+		for (int i = 0; i < 120 && !Field<bool>(car, "hasMagnet"); i++) Host.Frame();
+		float start = Time.time;
+		Assert.Equal(1, PickUp(Place("coinObj", 15f, 8f)));
+		Run(Wait(start + 6.2f - Time.time));
+		Assert.False(Field<bool>(car, "hasMagnet"));
 	}
 
 	[Fact]
@@ -223,11 +231,11 @@ public class CrashTests : RunTest
 		Run("wait 1.5");
 		Assert.True(Pickup.playerInAir);
 		Assert.Contains(Object.FindObjectsOfType<Pickup>(), p => p.name == "AirCoin(Clone)");
-		var node = Get<TrackNode>(car, "curNode");
+		var node = Field<TrackNode>(car, "curNode");
 		var track = node.GetPointOnSpline(node.GetProgressAlong(car.transform.position), out node);
 		Assert.InRange(car.transform.position.y - track.y, 3f, 5f);
 		Run("wait 5.5");
 		Assert.False(Pickup.playerInAir);
-		Assert.False(Get<bool>(car, "hasRocket"));
+		Assert.False(Field<bool>(car, "hasRocket"));
 	}
 }

@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,17 +21,20 @@ public abstract class RunTest : GameTest
 		if (tutorialsDone)
 			foreach (var key in new[] { "hasDoneTutorial", "hasDoneTornadoTutorial", "hasDoneMissionsTutorial" })
 				PlayerPrefs.SetInt(key, 1);
-		Run("click MenusManager.OnPlay", "wait " + wait);
+		Run("click MenusManager.OnPlay", Wait(wait));
 	}
 
-	/// <summary>The prefab held in that field of the car's track node, made as TrackNode makes it (pooled
-	/// or instantiated, under the node) `ahead` metres down the track and `side` metres right, 5 m up.</summary>
+	protected static string Wait(float seconds) { return "wait " + seconds.ToString(CultureInfo.InvariantCulture); }
+
+	/// <summary>The prefab a track node holds in that field, made as TrackNode makes it (pooled or instantiated,
+	/// under the node it stands on) `ahead` metres down the track and `side` metres right of the car, 5 m up.</summary>
 	protected GameObject Place(string field, float ahead, float side = 0f, int index = 0)
 	{
-		var node = Field<TrackNode>(car, "curNode");
+		var position = car.transform.position + TrackNode.forward * ahead + Vector3.Cross(Vector3.up, TrackNode.forward) * side + Vector3.up * 5f;
+		var node = Object.FindObjectsOfType<TrackNode>().Where(n => n.nextNode != null).OrderBy(n => n.number)
+			.Last(n => Vector3.Dot(position - n.transform.position, n.transform.forward) >= 0f);
 		var value = Field<object>(node, field);
 		var prefab = value is GameObject[] list ? list[index] : value as GameObject ?? ((Component)value).gameObject;
-		var position = car.transform.position + TrackNode.forward * ahead + Vector3.Cross(Vector3.up, TrackNode.forward) * side + Vector3.up * 5f;
 		var rotation = Quaternion.LookRotation(TrackNode.forward);
 		var g = prefab.GetComponent<PooledPrefab>() != null ? ObjectPoolManager.CreatePooled(prefab, position, rotation) : Object.Instantiate(prefab, position, rotation);
 		g.transform.SetParent(node.transform);
@@ -53,8 +58,6 @@ public abstract class RunTest : GameTest
 		for (int i = 0; i < 150 && !Field<bool>(car, "dying"); i++) Run("click Car.Slow 1", "wait 0.1");
 		Run("wait 1");
 	}
-
-	protected static T Get<T>(object obj, string name) { return Field<T>(obj, name); }
 }
 
 public class RunTests : RunTest
@@ -62,16 +65,17 @@ public class RunTests : RunTest
 	[Fact]
 	public void PlayLoadsTheRunWithItsTrackCarAndGameplayMusic()
 	{
+		GameData.selectedCharacter = "character_cowgirl";
 		Run("click MenusManager.OnPlay");
 		Assert.Equal("IntroTransition", music.clip.name);
 		Run("wait 1");
 		Assert.Equal("GameplayLoop", music.clip.name);
 		Assert.Subset(TrackNode.TrackNodes().Where(n => n != null).Select(n => n.number).ToHashSet(), Enumerable.Range(0, 6).ToHashSet());
 		Assert.Equal("vehicle_truck", car.GetComponent<LoadedObject>().Id());
-		Assert.Equal("character_trucker", car.GetComponentsInChildren<Character>().Single().GetComponent<LoadedObject>().Id());
+		Assert.Equal("character_cowgirl", car.GetComponentsInChildren<Character>().Single().GetComponent<LoadedObject>().Id());
 		Assert.Equal(new Vector2(0f, 3f), new Vector2(car.transform.position.x, car.transform.position.y));
 		Assert.True(car.transform.position.z > 10f);
-		Assert.Same(car.transform, Get<Transform>(Find<CameraFollow>(), "objectToFollow"));
+		Assert.Same(car.transform, Field<Transform>(Find<CameraFollow>(), "objectToFollow"));
 		Assert.NotNull(GameData.tornadoCharacter);
 		NoScriptErrors();
 	}
@@ -96,26 +100,28 @@ public class RunTests : RunTest
 	{
 		MissionsManager.multiplier = 3;
 		StartRun(wait: 6f);
-		float distance = Get<float>(car, "distance");
+		float distance = Field<float>(car, "distance");
 		Assert.InRange(GameData.gamePlayScore, (int)(3f * distance) - 1, (int)(3f * distance));
 		Assert.Equal("3x", Shown("MultiplierText"));
-		Assert.Equal(Mathf.Lerp(15f, 18f, (distance - 50f) / 450f), Get<float>(car, "maxSpeed"), 3);
+		Assert.Equal(Mathf.Lerp(15f, 18f, (distance - 50f) / 450f), Field<float>(car, "maxSpeed"), 3);
 	}
 
 	[Fact]
 	public void TheTornadoCatchesTheCrashedCarAndTheContinueMenuShows()
 	{
+		GameData.selectedCharacter = "character_granny";
 		StartRun();
 		Die();
-		Assert.True(Get<bool>(car, "dying"));
+		Assert.True(Field<bool>(car, "dying"));
 		Assert.False(CameraFollow.locked);
 		Assert.NotNull(Find<DeathScene>());
 		Assert.Equal("Outro", music.clip.name);
-		Assert.Equal(GameData.gamePlayScore.ToString(), Get<Text>(ScreenshotManager.Instance(), "scoreText").text);
+		Assert.Equal(GameData.gamePlayScore.ToString(), Field<Text>(ScreenshotManager.Instance(), "scoreText").text);
 		Assert.Null(Find<ContinueMenu>());
 		Run("click DeathScene.ParentCharacterToCamera");
 		Assert.Equal("3", Shown("KeyCount"));
 		Assert.Equal("1", Shown("KeyCost"));
+		Assert.Equal("Granny", Shown("CharacterModel"));
 		Assert.Null(music.clip);
 		NoScriptErrors();
 	}
@@ -173,25 +179,27 @@ public class RunTests : RunTest
 		Die();
 		Run("click DeathScene.ParentCharacterToCamera", "click ContinueMenu.KeyContinuePressed", "wait 0.5");
 		Assert.Equal(2, GameData.keyCount);
-		Assert.False(Get<bool>(car, "dying"));
-		Assert.True(Get<bool>(car, "hasRocket"));
+		Assert.False(Field<bool>(car, "dying"));
+		Assert.True(Field<bool>(car, "hasRocket"));
 		Assert.True(CameraFollow.locked);
 		Assert.Null(Find<ContinueMenu>());
 		Assert.Null(Find<DeathScene>());
 		Assert.Equal("GameplayLoop", music.clip.name);
 		Run("wait 6");
-		Assert.False(Get<bool>(car, "hasRocket"));
+		Assert.False(Field<bool>(car, "hasRocket"));
 		NoScriptErrors();
 	}
 
 	[Fact]
-	public void EachContinueDoublesTheKeyCost()
+	public void WithNoAdLoadedEachContinueDoublesTheKeyCost()
 	{
+		AdsStandIn.Ready = false;
 		StartRun();
 		foreach (var cost in new[] { "1", "2" })
 		{
 			Die();
 			Run("click DeathScene.ParentCharacterToCamera");
+			Assert.False(Field<Button>(Find<ContinueMenu>(), "vidButton").gameObject.activeSelf);
 			Assert.Equal(cost, Shown("KeyCost"));
 			Run("click ContinueMenu.KeyContinuePressed", "wait 7");
 		}
@@ -199,7 +207,7 @@ public class RunTests : RunTest
 		Die();
 		Run("click DeathScene.ParentCharacterToCamera", "click ContinueMenu.KeyContinuePressed");
 		Assert.Equal("4", Shown("KeyCost"));
-		Assert.True(Get<bool>(car, "dying"));
+		Assert.True(Field<bool>(car, "dying"));
 		Assert.Equal(2, GameData.continuesUsed);
 	}
 
@@ -210,29 +218,29 @@ public class RunTests : RunTest
 		Die();
 		Run("click DeathScene.ParentCharacterToCamera");
 		var menu = Find<ContinueMenu>();
-		Assert.True(Get<Button>(menu, "vidButton").gameObject.activeSelf);
+		Assert.True(Field<Button>(menu, "vidButton").gameObject.activeSelf);
 		Run("click ContinueMenu.RewardedAdPressed", "wait 0.1");
-		Assert.False(Get<bool>(car, "dying"));
+		Assert.False(Field<bool>(car, "dying"));
 		Assert.Equal(3, GameData.keyCount);
 		Run("wait 7");
 		Die();
 		Run("click DeathScene.ParentCharacterToCamera");
-		Assert.False(Get<Button>(menu, "vidButton").gameObject.activeSelf);
+		Assert.False(Field<Button>(menu, "vidButton").gameObject.activeSelf);
 		Assert.Equal("2", Shown("KeyCost"));
 	}
 
 	[Fact]
-	public void TheCountdownRunsOutIntoTheDeathMenu()
+	public void TheCountdownRunsOutAndALateContinueDoesNothing()
 	{
 		StartRun();
 		Die();
 		Run("click DeathScene.ParentCharacterToCamera", "wait 3.2");
-		var menu = Find<ContinueMenu>();
-		Assert.Equal(0.5f, Get<Image>(menu, "meter").fillAmount, 1);
-		Run("wait 2.6");
-		Assert.False(Get<AudioSource>(menu, "countdownAudio").isPlaying);
+		var meter = Field<Image>(Find<ContinueMenu>(), "meter");
+		Assert.Equal(0.5f, meter.fillAmount, 1);
+		Run("wait 2.6", "click ContinueMenu.RewardedAdPressed", "wait 0.1");
+		Assert.Equal(0f, meter.fillAmount, 1);
+		Assert.True(Field<bool>(car, "dying"));
 		Run("click ContinueMenu.OpenDeathMenu", "wait 3.1");
 		Assert.NotNull(Find<DeathMenu>());
-		Assert.True(Get<bool>(car, "dying"));
 	}
 }

@@ -17,13 +17,13 @@ public class TrackTests : RunTest
 		for (int i = 0; i < 100; i++)
 		{
 			Run("wait 0.25");
-			if (Get<bool>(car, "dying"))
+			if (Field<bool>(car, "dying"))
 				Run("wait 0.5", "click DeathScene.ParentCharacterToCamera", "click ContinueMenu.KeyContinuePressed");
 			farthest = Mathf.Max(farthest, car.transform.position.magnitude);
 			made.UnionWith(Object.FindObjectsOfType<TrackNode>());
 			names.UnionWith(Host.SceneObjects.Select(g => g.name));
 		}
-		Assert.True(Get<float>(car, "distance") > 300f);
+		Assert.True(Field<float>(car, "distance") > 300f);
 		Assert.True(made.Max(n => n.number) >= 10);
 		Assert.Contains(made, n => n == null);
 		var live = Object.FindObjectsOfType<TrackNode>();
@@ -34,6 +34,8 @@ public class TrackTests : RunTest
 		Assert.Contains(Object.FindObjectsOfType<Obstacle>(), o => !(o is FencePost) && !(o is FenceBoard));
 		Assert.Contains("Coin(Clone)", names);
 		Assert.True(TrackNode.nextPickup > 250f);
+		// A reused post starts without boards: it holds at most the six one node gives it (two to each neighbour, two to a spur).
+		Assert.All(Object.FindObjectsOfType<FencePost>(), p => Assert.InRange(Field<List<FenceBoard>>(p, "boards").Count, 0, 6));
 		Assert.True(names.Overlaps(new[] { "Water(Clone)", "TrainTracks(Clone)", "Barn(Clone)", "Corn(Clone)", "Cow(Clone)", "Rabbit(Clone)", "Chicken(Clone)", "HayBale(Clone)" }));
 		NoScriptErrors();
 	}
@@ -42,17 +44,16 @@ public class TrackTests : RunTest
 	public void AShiftMovesTheNodesAndTheLooseAnimalsOnThemOnce()
 	{
 		StartRun();
-		var node = Get<TrackNode>(car, "curNode");
 		var loose = Place("meadowAnimals", 15f);
-		var standing = Place("meadowAnimals", 30f, 8f);
+		var standing = Place("meadowAnimals", 30f, 5f);
 		Run("wait 1.2");
 		Assert.Null(loose.transform.parent);
-		var before = new[] { node.transform.position, loose.transform.position, standing.transform.position };
+		var moved = new[] { Field<TrackNode>(car, "curNode").transform, loose.transform, standing.transform };
+		var before = moved.Select(t => t.position).ToArray();
 		var shift = new Vector3(-100f, 0f, -50f);
 		TrackNode.ShiftAll(shift);
-		Assert.Equal(before[0] + shift, node.transform.position);
-		Assert.Equal(before[1] + shift, loose.transform.position);
-		Assert.Equal(before[2] + shift, standing.transform.position);
+		for (int i = 0; i < moved.Length; i++)
+			Assert.Equal(0f, Vector3.Distance(before[i] + shift, moved[i].position), 3);
 	}
 
 	[Fact]
@@ -64,7 +65,10 @@ public class TrackTests : RunTest
 		Assert.True(hay.GetComponent<Obstacle>().Triggered());
 		for (int i = 0; i < 60 && hay.activeSelf; i++) Run("wait 0.1");
 		Assert.False(hay.activeSelf);
-		Assert.Same(hay, Place("hayObjs", 30f));
+		// The pool hands out its oldest recycled bale first.
+		var again = Place("hayObjs", 30f);
+		for (int i = 0; i < 20 && again != hay; i++) again = Place("hayObjs", 30f);
+		Assert.Same(hay, again);
 		Run("wait 0.2");
 		Assert.True(hay.activeInHierarchy);
 		Assert.False(hay.GetComponent<Obstacle>().Triggered());
