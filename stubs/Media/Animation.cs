@@ -19,21 +19,13 @@ namespace UnityEngine
 	public class Animation : Behaviour
 	{
 		public AnimationClip clip { get; set; }
-		List<AnimationState> states = new List<AnimationState>();
 		AnimationState cur, queued;
 		float curStart, queuedStart;
 
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			states.RemoveAll(s => s.name == newName);
-			states.Add(new AnimationState { name = newName, clip = clip });
-		}
-
+		/// <summary>The clip of that name: only the default clip is known here.</summary>
 		AnimationState Find(string name)
 		{
-			var s = states.Find(x => x.name == name);
-			if (s == null && clip != null && clip.name == name) s = new AnimationState { name = name, clip = clip };
-			return s;
+			return clip != null && clip.name == name ? new AnimationState { name = name, clip = clip } : null;
 		}
 
 		void Advance()
@@ -48,7 +40,7 @@ namespace UnityEngine
 
 		public bool Play()
 		{
-			return clip != null && Start(Find(clip.name) ?? new AnimationState { name = clip.name, clip = clip });
+			return clip != null && Start(Find(clip.name));
 		}
 
 		public bool Play(string animation) { return Start(Find(animation)); }
