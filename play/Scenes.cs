@@ -214,7 +214,7 @@ public static class Scenes
 		Add<GameController>(Obj("GameController"))
 			.Set("firstNode", node.GetComponent<TrackNode>()).Set("nodesAhead", 5).Set("cameraFollow", cameraFollow)
 			.Set("nodeSpacing", 30f).Set("width", 30f).Set("segmentDivisions", 12).Set("contourDivisions", 10)
-			.Set("maxLocalPitch", 0f).Set("maxGlobalPitch", 0f).Set("maxLocalYaw", 3f).Set("maxRoll", 2f).Set("maxHeight", 0.5f)
+			.Set("maxLocalPitch", 2f).Set("maxGlobalPitch", 5f).Set("maxLocalYaw", 3f).Set("maxRoll", 2f).Set("maxHeight", 0.5f)
 			.Set("mainContour", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.3f, 0f), new Keyframe(0.7f, 0f), new Keyframe(1f, 1f)));
 
 		// HUD

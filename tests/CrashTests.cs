@@ -103,11 +103,11 @@ public class CrashTests : RunTest
 		StartRun();
 		var mission = Watch(MissionGoal.COW);
 		var cow = Place("meadowAnimals", 15f);
-		Run("wait 1.2");
+		for (int i = 0; i < 72 && cow.transform.parent != null; i++) Host.Frame();
 		Assert.Null(cow.transform.parent);
 		var ragdoll = cow.GetComponentInChildren<Rigidbody>();
 		Assert.False(ragdoll.isKinematic);
-		Assert.True(ragdoll.velocity.y >= 5f);
+		Assert.True(ragdoll.velocity.y > 4.5f);   // the pop of 5, less a frame of gravity
 		Assert.True(body.velocity.magnitude < 12f);
 		Assert.Equal(1, mission.goalProgress);
 		NoScriptErrors();
@@ -237,5 +237,6 @@ public class CrashTests : RunTest
 		Run("wait 5.5");
 		Assert.False(Pickup.playerInAir);
 		Assert.False(Field<bool>(car, "hasRocket"));
+		Assert.True(LandsOnTheRoad());
 	}
 }

@@ -252,6 +252,7 @@ public class PartsTests : GameTest
 		var text = Make<Text>();
 		var sphere = Make<Rigidbody>(new Vector3(6, 3, 15));
 		sphere.mass = 10;   // the push is meant for a heavy ball
+		sphere.useGravity = false;   // the stand-in's ground holds up wheels only: the ball keeps its height
 		sphere.gameObject.AddComponent<ScoreTicker>().Set("scoreText", text);
 		sphere.gameObject.AddComponent<TestSphere>().Set("st", sphere.GetComponent<ScoreTicker>());
 		Run("wait 0.1");

@@ -43,6 +43,20 @@ public abstract class RunTest : GameTest
 		return g;
 	}
 
+	/// <summary>Runs frames, up to that long, until the car stands on the road: a wheel on the ground and the body
+	/// about its resting height above the track's middle.</summary>
+	protected static bool LandsOnTheRoad(float seconds = 2f)
+	{
+		for (float t = 0f; t < seconds; t += Host.Step)
+		{
+			var node = Field<TrackNode>(car, "curNode");
+			var track = node.GetPointOnSpline(node.GetProgressAlong(car.transform.position), out node);
+			if (car.GetComponentsInChildren<WheelCollider>().Any(w => w.isGrounded) && car.transform.position.y - track.y < 4f) return true;
+			Host.Frame();
+		}
+		return false;
+	}
+
 	/// <summary>Puts a mission of that goal in the first slot, to see it advance.</summary>
 	protected static MissionsManager.Mission Watch(MissionGoal goal)
 	{
@@ -73,7 +87,9 @@ public class RunTests : RunTest
 		Assert.Subset(TrackNode.TrackNodes().Where(n => n != null).Select(n => n.number).ToHashSet(), Enumerable.Range(0, 6).ToHashSet());
 		Assert.Equal("vehicle_truck", car.GetComponent<LoadedObject>().Id());
 		Assert.Equal("character_cowgirl", car.GetComponentsInChildren<Character>().Single().GetComponent<LoadedObject>().Id());
-		Assert.Equal(new Vector2(0f, 3f), new Vector2(car.transform.position.x, car.transform.position.y));
+		Assert.InRange(car.transform.position.x, -0.5f, 0.5f);
+		Assert.InRange(car.transform.position.y, 2f, 3f);   // placed 3 above the first node, come down onto its wheels
+		Assert.True(LandsOnTheRoad(0.5f));
 		Assert.True(car.transform.position.z > 10f);
 		Assert.Same(car.transform, Field<Transform>(Find<CameraFollow>(), "objectToFollow"));
 		Assert.NotNull(GameData.tornadoCharacter);
@@ -123,6 +139,24 @@ public class RunTests : RunTest
 		Assert.Equal("1", Shown("KeyCost"));
 		Assert.Equal("Granny", Shown("CharacterModel"));
 		Assert.Null(music.clip);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void TimeInTheAirCountsForTheJumpMissionUntilTheCarLandsOnTheRoad()
+	{
+		StartRun();
+		var mission = Watch(MissionGoal.JUMP);
+		Assert.True(LandsOnTheRoad());
+		float takeOff = Field<float>(car, "distance");
+		car.transform.position += Vector3.up * 3f;
+		Run("wait 0.3");
+		Assert.DoesNotContain(car.GetComponentsInChildren<WheelCollider>(), w => w.isGrounded);
+		Assert.True(mission.goalProgress > 0);
+		Assert.True(LandsOnTheRoad());
+		float flown = Field<float>(car, "distance") - takeOff;
+		Run("wait 0.1");
+		Assert.InRange(mission.goalProgress, flown - 3f, flown);   // the distance in the air, in whole units
 		NoScriptErrors();
 	}
 
@@ -187,6 +221,7 @@ public class RunTests : RunTest
 		Assert.Equal("GameplayLoop", music.clip.name);
 		Run("wait 6");
 		Assert.False(Field<bool>(car, "hasRocket"));
+		Assert.True(LandsOnTheRoad());
 		NoScriptErrors();
 	}
 

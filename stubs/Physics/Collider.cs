@@ -139,18 +139,23 @@ namespace UnityEngine
 		/// <summary>A ray down from the wheel's centre, as long as the radius and suspension, hits a collider outside the wheel's own body.</summary>
 		public bool isGrounded
 		{
-			get
-			{
-				if (!enabled || !gameObject.activeInHierarchy) return false;
-				Vector3 o = transform.TransformPoint(center), down = -transform.up;
-				float len = (radius + suspensionDistance) * Math.Abs(transform.lossyScale.y) + 0.05f;
-				Rigidbody own = attachedRigidbody;
-				RaycastHit h;
-				foreach (var c in Physics.CandidatesNear(o, o + down * len, Physics.AllLayers, QueryTriggerInteraction.Ignore))
-					if (own == null || c.attachedRigidbody != own)
-						if (Physics.RayHit(c, o, down, len, out h)) return true;
-				return false;
-			}
+			get { RaycastHit h; return GroundRay(out h); }
+		}
+		internal float scaledRadius { get { return radius * Math.Abs(transform.lossyScale.y); } }
+		/// <summary>The nearest hit of that ray.</summary>
+		internal bool GroundRay(out RaycastHit hit)
+		{
+			hit = default;
+			if (!enabled || !gameObject.activeInHierarchy) return false;
+			Vector3 o = transform.TransformPoint(center), down = -transform.up;
+			float len = (radius + suspensionDistance) * Math.Abs(transform.lossyScale.y) + 0.05f;
+			Rigidbody own = attachedRigidbody;
+			bool found = false;
+			RaycastHit h;
+			foreach (var c in Physics.CandidatesNear(o, o + down * len, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+				if (own == null || c.attachedRigidbody != own)
+					if (Physics.RayHit(c, o, down, len, out h) && (!found || h.distance < hit.distance)) { hit = h; found = true; }
+			return found;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics, RaycastHit, Collision and QueryTriggerInteraction (UnityEngine): scene queries over colliders' world bounds (mesh colliders by triangles), and a plain step: bodies move by their velocity, new overlaps send enter messages.
+// Stand-in for Unity's Physics, RaycastHit, Collision and QueryTriggerInteraction (UnityEngine): scene queries over colliders' world bounds (mesh colliders by triangles), and a plain step: gravity, bodies move by their velocity, wheels rest on the ground, new overlaps send enter messages.
 using System;
 using System.Collections.Generic;
 
@@ -27,6 +27,8 @@ namespace UnityEngine
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 		public const int AllLayers = ~0;
+		/// <summary>Added to the velocity of every free body that uses gravity, each step.</summary>
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
 		// ---------- candidates and shape tests ----------
 		internal static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q)
@@ -243,7 +245,7 @@ namespace UnityEngine
 
 		static int Depth(Transform t) { int d = 0; for (; t._parent != null; t = t._parent) d++; return d; }
 
-		/// <summary>Called by the host after LateUpdate: breaks zero-force joints, moves free bodies by their velocities (no gravity, no collision response), then sends OnTriggerEnter/OnCollisionEnter for colliders whose world bounds begin to overlap.</summary>
+		/// <summary>Called by the host after LateUpdate: breaks zero-force joints, gives free bodies gravity and moves them by their velocities, puts wheeled bodies back onto the ground under their wheels (no other collision response), then sends OnTriggerEnter/OnCollisionEnter for colliders whose world bounds begin to overlap.</summary>
 		internal static void Step(float dt)
 		{
 			Joint.all.RemoveAll(j => j.destroyed);
@@ -258,6 +260,7 @@ namespace UnityEngine
 			foreach (var b in bodies)
 			{
 				if (b.isKinematic || dt == 0f) continue;
+				if (b.useGravity) b.velocity += gravity * dt;
 				Vector3 v = b.velocity, w = b.angularVelocity;
 				if (w.magnitude > Rigidbody.maxAngularVelocity) b.angularVelocity = w = w.normalized * Rigidbody.maxAngularVelocity;
 				var k = b.constraints;
@@ -275,6 +278,7 @@ namespace UnityEngine
 			}
 			moves.Sort((p, q) => p.Item4.CompareTo(q.Item4));
 			foreach (var m in moves) { m.Item1.transform.position = m.Item2; m.Item1.transform.rotation = m.Item3; }
+			foreach (var m in moves) RestOnWheels(m.Item1);
 
 			// Colliders of bodies that moved (or are new) are tested against the colliders near them; earlier pairs are re-checked.
 			var moving = new List<Collider>();
@@ -353,6 +357,26 @@ namespace UnityEngine
 				Deliver(a, ra, b, trigger);
 				Deliver(b, rb, a, trigger);
 			}
+		}
+		// A wheel sunk below its radius lifts the body until the deepest one rests on its hit; velocity into the
+		// ground under a touching wheel is dropped.
+		static void RestOnWheels(Rigidbody b)
+		{
+			float lift = 0f; Vector3 up = Vector3.zero;
+			var touching = new List<Vector3>();
+			foreach (var wc in b.GetComponentsInChildren<WheelCollider>())
+			{
+				RaycastHit h;
+				if (wc.attachedRigidbody != b || !wc.GroundRay(out h)) continue;
+				float sunk = wc.scaledRadius - h.distance;
+				if (sunk < 0f) continue;
+				touching.Add(h.normal);
+				if (sunk > lift) { lift = sunk; up = wc.transform.up; }
+			}
+			if (lift > 0f) b.transform.position += up * lift;
+			Vector3 v = b.velocity;
+			foreach (var n in touching) { float into = Vector3.Dot(v, n); if (into < 0f) v -= n * into; }
+			b.velocity = v;
 		}
 		const float Cell = 16f;
 		static bool Cells(Bounds b, out int x0, out int x1, out int z0, out int z1)
