@@ -125,6 +125,7 @@ public static class Prefabs
 			Obj("Body", cg.transform, typeof(MeshRenderer));
 		}
 		Obj("Body", g.transform, typeof(MeshRenderer));
+		foreach (float side in new[] { -1f, 1f }) Door(g, side);
 		var centerOfMass = Obj("CenterOfMass", g.transform);
 		centerOfMass.transform.localPosition = new Vector3(0f, -1f, 0f);
 		var cameraStart = Obj("CameraStart", g.transform);
@@ -144,6 +145,18 @@ public static class Prefabs
 			.Set("engineLoop", Obj("EngineLoop", g.transform, typeof(AudioSource)).GetComponent<AudioSource>())
 			.Set("impactSound", Obj("ImpactSound", g.transform, typeof(AudioSource)).GetComponent<AudioSource>());
 		return g;
+	}
+
+	/// <summary>A door of the vehicle on its hinge to the body, with the sound it makes at either limit; the right
+	/// one is hinged the other way.</summary>
+	static void Door(GameObject car, float side)
+	{
+		var g = Obj(side < 0f ? "DoorLeft" : "DoorRight", car.transform, typeof(Rigidbody), typeof(HingeJoint), typeof(AudioSource));
+		g.transform.localPosition = new Vector3(side, 0f, 0.6f);
+		var hinge = g.GetComponent<HingeJoint>();
+		hinge.connectedBody = car.GetComponent<Rigidbody>();
+		hinge.limits = new JointLimits { min = 0f, max = 70f };
+		g.AddComponent<CarDoor>().Set("hingeJoint", hinge).Set("audioSource", g.GetComponent<AudioSource>()).Set("reverse", side > 0f);
 	}
 
 	// ---------- track pieces ----------
@@ -310,6 +323,7 @@ public static class Prefabs
 
 		var hay = Obstacle("HayBale", MissionGoal.HAY, 0.35f, new Vector3(2f, 3.5f, 1.5f));
 		var wagon = Obstacle("Wagon", MissionGoal.WAGON, 0.5f, new Vector3(2.5f, 3.5f, 4f));
+		Obj("Load", wagon.transform).AddComponent<ModularPiece>().Set("probability", 0.5f);
 		var sign = Obstacle("Sign", MissionGoal.SIGN, 0.2f, new Vector3(1f, 3.5f, 0.3f));
 		var tree = Obstacle("AppleTree", MissionGoal.APPLETREE, 0.5f, new Vector3(2f, 5f, 2f));
 		Obj("Crown", tree.transform, typeof(WindWaver)).transform.localPosition = new Vector3(0f, 4f, 0f);
@@ -328,6 +342,7 @@ public static class Prefabs
 		var chicken = Animal<Animal>("Chicken", MissionGoal.CHICKEN, 0.1f, new Vector3(0.8f, 2.5f, 0.8f)).gameObject;
 		var rabbit = Animal<Animal>("Rabbit", MissionGoal.RABBIT, 0.1f, new Vector3(0.8f, 2.5f, 0.8f)).gameObject;
 		var frog = Animal<Animal>("Frog", MissionGoal.FROG, 0.1f, new Vector3(0.8f, 2.5f, 0.8f)).gameObject;
+		frog.GetComponent<Animal>().Set("waterRipple", Root("WaterRipple", "Default").AddComponent<DestroyAfter>().Set("after", 1f));
 		var dog = Animal<Dog>("Dog", MissionGoal.DOG, 0.3f, new Vector3(1f, 2.5f, 1.5f))
 			.Set("aggroHopDist", 3f).Set("aggroHopSpeed", 4f).Set("aggroHopHeight", 0.5f).Set("aggroBigPauseProb", 0.1f).gameObject;
 		var crow = Animal<Crow>("Crow", MissionGoal.CROW, 0.1f, new Vector3(0.8f, 2.5f, 0.8f));
@@ -344,6 +359,7 @@ public static class Prefabs
 		var powerups = new[] { Pickup("Shield", global::Pickup.PickupType.SHIELD, false), Pickup("Rocket", global::Pickup.PickupType.ROCKET, false), Pickup("Magnet", global::Pickup.PickupType.MAGNET, false) };
 
 		var water = Root("Water", "Water", typeof(MeshFilter), typeof(MeshCollider), typeof(Water));
+		water.AddComponent<ExpandMeshBounds>().Set("expansionFactor", 2f);
 		var barn = Barn(coin, powerups, chicken, pig, cow, sheep, post, board, hay, wagon);
 
 		return new Dictionary<string, object>

@@ -274,6 +274,7 @@ public static class Scenes
 			.Set("characterSplat", Obj("SplatPose", death.transform).transform).Set("continueMenu", cont)
 			.Set("twister", twister.transform).Set("playerHud", hudAnim).Set("character", falling);
 		cameraFollow.Set("deathScene", death);
+		Add<KeepInside>(camera);   // the camera held to the middle of the track
 
 		Add<ScreenshotManager>(Obj("ScreenshotManager"))
 			.Set("polaroid", Get(deathMenu, "screenShot")).Set("scoreText", Txt("PolaroidScore", ((Image)Get(deathMenu, "screenShot")).transform));
@@ -297,6 +298,11 @@ public static class Scenes
 			.Set("prizeStuff", Anim("PrizeStuff", prize.transform)).Set("prizeTitle", Txt("PrizeTitle", prize.transform))
 			.Set("keys", UI("PrizeKeys", prize.transform, false)).Set("deathMenu", menu).Set("prizeBox", prize.GetComponent<Animator>())
 			.Set("radialLight", UI("RadialLight", prize.transform));
+		// The crate's explode animation calls smokeOn and soundOn.
+		Add<AudioSource>(prize).clip = Clip("CrateOpen", 1f);
+		var smoke = UI("Smoke", prize.transform, false, typeof(ParticleSystem));
+		Add<ParticleFix>(smoke).Set("particleSystem", smoke.GetComponent<ParticleSystem>()).Set("playOnAwake", true);
+		Add<CrateSmoke>(prize).Set("particleSystem", smoke);
 
 		return menu
 			.Set("titleScores", Anim("TitleScores", t)).Set("polaroid", polaroid)

@@ -1,11 +1,13 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 26: the small parts, each through its own component on a small object built after launch.</summary>
-public class PartsTests : GameTest
+/// <summary>Job 26: the small parts, each through its own component on the object the game has it on (the
+/// vehicle, a track piece, the camera, the prize crate), or on a small object built after launch.</summary>
+public class PartsTests : RunTest
 {
 	static T Make<T>(Vector3 position = default) where T : Component
 	{
@@ -36,22 +38,29 @@ public class PartsTests : GameTest
 		Near(Vector3.right, lerper.transform.forward);
 	}
 
+	/// <summary>How far inside the plane the point is (negative: outside).</summary>
+	static float Inside(Plane plane, Vector3 point)
+	{
+		plane.Raycast(new Ray(point, plane.normal), out float enter);
+		return -enter;
+	}
+
 	[Fact]
-	public void PointAtFacesItsTargetAndKeepInsidePushesBackThenEasesHome()
+	public void PointAtFacesItsTargetAndTheCameraIsHeldInsideTheTrackThenEasesHome()
 	{
 		var target = Make<Transform>(new Vector3(10, 0, 0));
 		var pointer = Make<PointAt>().Set("targetTransform", target).Set("upReference", Make<Transform>());
-		CameraFollow.leftPlane = new Plane(Vector3.right, new Vector3(-5, 0, 0));
-		CameraFollow.rightPlane = new Plane(Vector3.left, new Vector3(5, 0, 0));
-		var inside = Make<KeepInside>();
 		Run("wait 0.1");
 		Near(Vector3.right, pointer.transform.forward);
-		inside.transform.position = new Vector3(-8, 0, 0);
-		Run("wait 0.02");
-		Near(new Vector3(-5, 0, 0), inside.transform.position);
-		inside.transform.position = new Vector3(1, 0, 0);
+
+		StartRun();
+		var camera = Find<KeepInside>().transform;   // the main camera, below the rig that follows the car
+		camera.localPosition = new Vector3(1, 0, 0);
 		Run("wait 0.25");
-		Near(new Vector3(0.5f, 0, 0), inside.transform.position);   // 2 units a second back to where it started
+		Near(new Vector3(0.5f, 0, 0), camera.localPosition);   // 2 units a second back to where it started
+		Run("hold LeftArrow 3");   // the car and the rig past the middle 60% of the track
+		Assert.True(Inside(CameraFollow.rightPlane, camera.parent.position) < -1f);
+		Assert.InRange(Inside(CameraFollow.rightPlane, camera.position), -0.01f, 0.01f);
 	}
 
 	[Fact]
@@ -91,15 +100,15 @@ public class PartsTests : GameTest
 	}
 
 	[Fact]
-	public void CarDoorSwapsItsClipsWhenReversedAndIsSilentAtRest()
+	public void TheCarsReversedDoorSwapsItsClipsAndIsSilentAtRest()
 	{
 		// The hinge stand-in does not swing, so only the resting door can be run here.
-		AudioClip min = Clip(1), max = Clip(1);
-		var door = Make<CarDoor>().Set("hingeJoint", Make<HingeJoint>()).Set("audioSource", Make<AudioSource>())
-			.Set("minLimitSound", min).Set("maxLimitSound", max).Set("reverse", true);
-		Run("wait 0.5");
-		Assert.Same(max, Field<AudioClip>(door, "minLimitSound"));
-		Assert.Same(min, Field<AudioClip>(door, "maxLimitSound"));
+		CarDoor Reversed(Component vehicle) { return vehicle.GetComponentsInChildren<CarDoor>().Single(d => Field<bool>(d, "reverse")); }
+		StartRun();
+		var door = Reversed(car);
+		var prefab = Reversed(Resources.LoadAll("Prefabs/Vehicles/Gameplay", typeof(LoadedObject)).Cast<LoadedObject>().First(o => o.Id() == GameData.selectedVehicle));
+		Assert.Same(Field<AudioClip>(prefab, "maxLimitSound"), Field<AudioClip>(door, "minLimitSound"));
+		Assert.Same(Field<AudioClip>(prefab, "minLimitSound"), Field<AudioClip>(door, "maxLimitSound"));
 		Assert.False(Field<AudioSource>(door, "audioSource").isPlaying);
 	}
 
@@ -126,22 +135,20 @@ public class PartsTests : GameTest
 	}
 
 	[Fact]
-	public void CrateSmokeAndParticleFixStartTheirEffects()
+	public void TheCratesSmokeAndSoundStartWhenItExplodes()
 	{
-		var smoke = Make<Transform>().gameObject;
-		smoke.SetActive(false);
-		var crate = Make<AudioSource>();
-		crate.clip = Clip(1);
-		crate.gameObject.AddComponent<CrateSmoke>().Set("particleSystem", smoke).smokeOn();
-		crate.gameObject.SendMessage("soundOn");   // an animation event
+		StartRun();
+		Die();
+		Run("click DeathScene.ParentCharacterToCamera", "click ContinueMenu.OpenDeathMenu", "wait 3.5", "click PrizeBox.OpenPrize");
+		var crate = Find<CrateSmoke>();   // on the death menu's prize box
+		var smoke = Field<GameObject>(crate, "particleSystem");
+		var fix = smoke.GetComponent<ParticleFix>();
+		Assert.False(fix.IsPlaying());
+		crate.smokeOn();   // the explode animation's events
+		crate.gameObject.SendMessage("soundOn");
 		Assert.True(smoke.activeSelf);
-		Assert.True(crate.isPlaying);
-
-		var holder = new GameObject("Effect");
-		holder.SetActive(false);
-		var fix = holder.AddComponent<ParticleFix>().Set("particleSystem", holder.AddComponent<ParticleSystem>()).Set("playOnAwake", true);
-		holder.SetActive(true);
-		Assert.True(fix.IsPlaying());
+		Assert.True(crate.GetComponent<AudioSource>().isPlaying);
+		Assert.True(fix.IsPlaying());   // played when the smoke first wakes
 		fix.Stop();
 		Assert.False(fix.IsPlaying());
 		fix.Play();
@@ -161,48 +168,50 @@ public class PartsTests : GameTest
 	}
 
 	[Fact]
-	public void ExpandMeshBoundsGrowsItsOwnMeshBounds()
+	public void TheRiverWidensItsOwnMeshBounds()
 	{
-		var filter = Make<MeshFilter>();
-		var shared = new Mesh { bounds = new Bounds(Vector3.up, new Vector3(2, 2, 2)) };
-		filter.sharedMesh = shared;
-		filter.gameObject.AddComponent<ExpandMeshBounds>().Set("expansionFactor", 3f);
+		StartRun();
+		var water = Place("waterObj", 20f).GetComponent<Water>();   // as a river crossing makes it
+		var at = water.transform.position;
+		water.Polygonize(new List<Vector3> { at, at + new Vector3(4, 0, 0) }, new List<Vector3> { at + new Vector3(0, 1, 2), at + new Vector3(4, 1, 2) }, null);
+		var shared = water.GetComponent<MeshCollider>().sharedMesh;
+		var bounds = shared.bounds;
 		Run("wait 0.1");
-		Near(new Vector3(6, 6, 6), filter.mesh.bounds.size);
-		Near(Vector3.up, filter.mesh.bounds.center);
-		Near(new Vector3(2, 2, 2), shared.bounds.size);
+		var own = water.GetComponent<MeshFilter>().mesh;
+		Near(bounds.size * 2, own.bounds.size);
+		Near(bounds.center, own.bounds.center);
+		Near(bounds.size, shared.bounds.size);
 	}
 
 	[Theory]
 	[InlineData(0f, false, false)]
 	[InlineData(1f, false, true)]
 	[InlineData(1f, true, false)]   // never inside a barn
-	public void ModularPieceStaysByChanceAndNeverInABarn(float probability, bool inBarn, bool kept)
+	public void TheWagonsLoadStaysByChanceAndNeverInABarn(float probability, bool inBarn, bool kept)
 	{
-		var piece = new GameObject("Piece");
-		if (inBarn)
-		{
-			var barn = new GameObject("Barn");
-			barn.AddComponent<Barn>().enabled = false;
-			piece.transform.SetParent(barn.transform);
-		}
-		piece.AddComponent<ModularPiece>().Set("probability", probability);
-		Run("wait 0.1");
-		Assert.Equal(kept, piece != null);
+		StartRun();
+		var node = Find<TrackNode>();
+		var wagon = Object.Instantiate(Field<GameObject[]>(node, "insideObjs")[1], car.transform.position + TrackNode.forward * 20f + Vector3.up * 5f, Quaternion.identity);
+		if (inBarn) wagon.transform.SetParent(Object.Instantiate(Field<Barn>(node, "barnPrefab")).transform);
+		var load = wagon.GetComponentInChildren<ModularPiece>().Set("probability", probability).gameObject;
+		Run("wait 0.05");   // before the wagon's own overlap check
+		Assert.Equal(kept, load != null);
 	}
 
 	[Fact]
-	public void DestroyAfterAndBreakJointsInActOnTime()
+	public void TheFrogsRippleGoesAfterASecondAndBreakJointsInBreaksOnTime()
 	{
-		var temporary = Make<DestroyAfter>().Set("after", 1f).gameObject;
+		StartRun();
+		var frog = Field<GameObject[]>(Find<TrackNode>(), "waterObjs")[2].GetComponent<Animal>();
+		var ripple = Object.Instantiate(Field<GameObject>(frog, "waterRipple"));   // as a frog's hop into water makes it
 		var joint = Make<FixedJoint>();
 		var breaker = Make<BreakJointsIn>().Set("breakTime", 1f);
 		joint.transform.SetParent(breaker.transform);
 		Run("wait 0.9");
-		Assert.True(temporary != null);
+		Assert.True(ripple != null);
 		Assert.Equal(float.PositiveInfinity, joint.breakForce);
 		Run("wait 0.3");
-		Assert.True(temporary == null);
+		Assert.True(ripple == null);
 		Assert.True(joint == null);   // broken
 	}
 
