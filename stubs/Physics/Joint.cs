@@ -1,4 +1,4 @@
-// Stand-in for Unity's Joint, FixedJoint, HingeJoint and JointLimits (UnityEngine): links are not simulated; a joint whose break force is zero breaks at the next physics step.
+// Stand-in for Unity's Joint, FixedJoint, HingeJoint and JointLimits (UnityEngine): links are not simulated (a body jointed to one it hangs under rides with it, see Physics.Step); a joint whose break force is zero breaks at the next physics step.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -259,7 +259,7 @@ namespace UnityEngine
 			var moves = new List<(Rigidbody, Vector3, Quaternion, int)>();
 			foreach (var b in bodies)
 			{
-				if (b.isKinematic || dt == 0f) continue;
+				if (b.isKinematic || dt == 0f || HeldByParent(b)) continue;
 				if (b.useGravity) b.velocity += gravity * dt;
 				Vector3 v = b.velocity, w = b.angularVelocity;
 				if (w.magnitude > Rigidbody.maxAngularVelocity) b.angularVelocity = w = w.normalized * Rigidbody.maxAngularVelocity;
@@ -358,6 +358,13 @@ namespace UnityEngine
 				Deliver(b, rb, a, trigger);
 			}
 		}
+		// Links are not simulated: a body jointed to a body it hangs under (a car's door) rides with it.
+		static bool HeldByParent(Rigidbody b)
+		{
+			var j = b.GetComponent<Joint>();
+			return j != null && j.connectedBody != null && b.transform != j.connectedBody.transform && b.transform.IsChildOf(j.connectedBody.transform);
+		}
+
 		// A wheel sunk below its radius lifts the body until the deepest one rests on its hit; velocity into the
 		// ground under a touching wheel is dropped.
 		static void RestOnWheels(Rigidbody b)
