@@ -122,6 +122,9 @@ public static class Program
 		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
 	}
 
+	// Reached only through a completed purchase: the billing service's answer and what only it grants. A tap may not.
+	static readonly HashSet<string> purchaseOnly = new HashSet<string> { "Purchaser.ProcessPurchase", "AdController.BoughtNoAds", "DeathMenu.PurchasedNoAds", "LoadedObject.Unlock" };
+
 	/// <summary>What a tapped button or an animation event does: the public method on the first active
 	/// component of that type (or the static method), with an optional argument; then one frame runs.</summary>
 	static void Click(string target, string arg)
@@ -130,6 +133,7 @@ public static class Program
 		var type = dot > 0 ? FindType(target.Substring(0, dot)) : null;
 		if (type == null) { Output.WriteLine("click failed: no type " + target); return; }
 		string name = target.Substring(dot + 1);
+		if (purchaseOnly.Contains(type.Name + "." + name)) { Output.WriteLine("click refused: " + target + " is reached only through a completed purchase"); return; }
 		object[] args = null;
 		MethodInfo method = null;
 		foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))

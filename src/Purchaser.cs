@@ -80,11 +80,13 @@ public class Purchaser : MonoBehaviour, IStoreListener
 	}
 
 	/// <summary>
-	/// An unlockable is bought from the carousel, so its current entry is the one unlocked.
+	/// The product carries the id of what was bought: that item is unlocked and saved, whatever the
+	/// carousel shows by now, and an open carousel shows it.
 	/// </summary>
 	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs args)
 	{
-		if (args.purchasedProduct.definition.id == noAdsProductId)
+		string id = args.purchasedProduct.definition.id;
+		if (id == noAdsProductId)
 		{
 			AdController.Instance().BoughtNoAds();
 			if (DeathMenu.Instance() != null)
@@ -94,10 +96,29 @@ public class Purchaser : MonoBehaviour, IStoreListener
 		}
 		else
 		{
-			LoaderEntry entry = DynamicLoader.GetActiveDynamicObjectLoader().curEntry;
-			entry.obj.Unlock();
-			entry.SetUIUnlocked();
-			CharacterMenu.Instance().UpdateUnlockCount();
+			foreach (string path in new[] { "Prefabs/Characters", "Prefabs/Vehicles/Menu" })
+			{
+				foreach (Object o in Resources.LoadAll(path, typeof(LoadedObject)))
+				{
+					if (((LoadedObject)o).Id() == id)
+					{
+						((LoadedObject)o).Unlock();
+					}
+				}
+			}
+			PlayerPrefs.Save();
+			DynamicLoader carousel = DynamicLoader.GetActiveDynamicObjectLoader();
+			if (carousel != null && carousel.isActiveAndEnabled)
+			{
+				foreach (LoaderEntry entry in carousel.GetComponentsInChildren<LoaderEntry>())
+				{
+					if (entry.obj != null && entry.obj.Id() == id)
+					{
+						entry.SetUIUnlocked();
+					}
+				}
+				CharacterMenu.Instance().UpdateUnlockCount();
+			}
 		}
 		return PurchaseProcessingResult.Complete;
 	}

@@ -174,6 +174,7 @@ public class DeathMenuTests : GameTest
 	public void NoAdsOnlyWhenPaidAndThenNoInterstitial()
 	{
 		RunAndDie();
+		Assert.Contains("click refused", Run("click AdController.BoughtNoAds", "click DeathMenu.PurchasedNoAds"));
 		Run("click DeathMenu.BuyNoAdsPressed");
 		Assert.Equal(0, AdController.noAds);
 		Assert.False(Active("AdsRemoved"));

@@ -28,6 +28,7 @@ public abstract class GameTest : IDisposable
 		AudioListener.volume = 1;
 		AdsStandIn.Ready = true;
 		AdsStandIn.Result = ShowResult.Finished;
+		UnityEngine.Purchasing.BillingStandIn.DeclineNextPurchase();
 		LeaderboardManager.bestScore = 0;
 		Program.Output = output;
 		Program.Start(prefsFile);

@@ -106,6 +106,28 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void APaidUnlockGoesToTheItemBoughtWhateverIsInFocusAndIsSaved()
+	{
+		BillingStandIn.PayNextPurchase();
+		Purchaser.Instance().BuyUnlockable("vehicle_hummer");   // answered with no carousel open
+		Run("click CharacterMenu.OpenMenu", "wait 0.1", "click DynamicLoader.OnCarouselMoved 0.25,0");
+		Assert.Equal("2/5 Unlocked", Shown("UnlockCount"));
+		var tractor = Carousel().curEntry;
+		var bug = Carousel().GetComponentsInChildren<LoaderEntry>().Single(e => e.obj.Id() == "vehicle_bug");
+		Assert.True(LockShown(bug));
+
+		BillingStandIn.PayNextPurchase();
+		Purchaser.Instance().BuyUnlockable("vehicle_bug");   // the carousel was moved on while the store asked
+		Assert.False(tractor.obj.IsUnlocked());
+		Assert.True(LockShown(tractor));
+		Assert.False(LockShown(bug));
+		Assert.Equal("3/5 Unlocked", Shown("UnlockCount"));
+		Host.PlayerPrefsFile = prefsFile;   // what the next launch reads
+		Assert.True(LoadedObject.IsUnlocked("vehicle_bug") && LoadedObject.IsUnlocked("vehicle_hummer"));
+		NoScriptErrors();
+	}
+
+	[Fact]
 	public void AdsGiveOneTwoThenThreeFreeKeysAndNoMore()
 	{
 		Run("click MenusManager.OpenRewardAdMenu");

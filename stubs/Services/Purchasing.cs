@@ -91,6 +91,8 @@ namespace UnityEngine.Purchasing
 
 		/// <summary>Test side only (internal, visible to the Tests assembly): the next purchase is paid.</summary>
 		internal static void PayNextPurchase() { payNext = true; }
+		/// <summary>Test side only: no purchase is paid (a test's shared setup, so no payment outlives its test).</summary>
+		internal static void DeclineNextPurchase() { payNext = false; }
 
 		public void InitiatePurchase(Product product)
 		{
