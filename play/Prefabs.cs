@@ -112,9 +112,14 @@ public static class Prefabs
 		var wheels = new List<WheelCollider>();
 		foreach (var w in new[] { new Vector3(-0.9f, -1.6f, 1.3f), new Vector3(0.9f, -1.6f, 1.3f), new Vector3(-0.9f, -1.6f, -1.3f), new Vector3(0.9f, -1.6f, -1.3f) })
 		{
-			var wg = Obj("Wheel", g.transform, typeof(WheelModel));
+			var wg = Obj("Wheel", g.transform, typeof(WheelCollider));
 			wg.transform.localPosition = w;
-			wheels.Add(wg.AddComponent<WheelCollider>());
+			wheels.Add(wg.GetComponent<WheelCollider>());
+			var model = Obj("WheelModel", wg.transform, typeof(MeshRenderer), typeof(AudioSource));
+			var screech = model.GetComponent<AudioSource>();
+			screech.clip = AudioClip.Create("TireScreech", 44100, 1, 44100, false);
+			screech.loop = true;
+			model.AddComponent<WheelModel>().Set("wheelCollider", wheels[wheels.Count - 1]).Set("tireScreech", screech);
 		}
 		var characters = Obj("Characters", g.transform);
 		foreach (var c in Characters)

@@ -10,6 +10,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
+using UnityEngine.Advertisements;
 
 public static class Program
 {
@@ -30,9 +31,12 @@ public static class Program
 		while ((line = Console.In.ReadLine()) != null)
 		{
 			Host.LastOpenedURL = null;
+			AdsStandIn.Shown.Clear();
 			bool more = Command(line.Trim());
 			// What the player shows when a script opens a link: the browser or app it hands the URL to.
 			if (Host.LastOpenedURL != null) Output.WriteLine("opened: " + Host.LastOpenedURL);
+			// And each ad the ad service played.
+			foreach (var placement in AdsStandIn.Shown) Output.WriteLine("ad: " + placement);
 			Output.Flush();
 			if (!more) return 0;
 		}

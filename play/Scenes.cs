@@ -111,6 +111,12 @@ public static class Scenes
 		Obj("Purchaser", null, typeof(Purchaser));
 		Add<ScoresBackEnd>(Obj("ScoresBackEnd")).Set("serverUrl", ScoresUrl);
 		Obj("WizTimer", null, typeof(WizTimer));
+		// The table LoadedObject looks its items up in before Resources: "path/prefab name" to the prefab.
+		var directory = new List<PrefabDirectory.PrefabDirectoryEntry>();
+		foreach (var path in new[] { "Prefabs/Characters", "Prefabs/Vehicles/Menu" })
+			foreach (GameObject prefab in Resources.LoadAll(path, typeof(GameObject)))
+				directory.Add(new PrefabDirectory.PrefabDirectoryEntry { prefabId = path + "/" + prefab.name, prefabObject = prefab });
+		Add<PrefabDirectory>(Obj("PrefabDirectory")).Set("prefabDirectory", directory.ToArray());
 	}
 
 	// ---------- MainMenus ----------
@@ -204,12 +210,15 @@ public static class Scenes
 		camera.GetComponent<BlurOptimized>().enabled = false;
 		var skyboxParent = Obj("SkyboxParent", rig.transform, typeof(Animation));
 		var skyboxCamera = Obj("SkyboxCamera", skyboxParent.transform, typeof(Camera));
+		// The screenshots' camera: CameraFollow takes it along with the car; it draws only when ScreenshotManager asks.
+		var screenshotCamera = Obj("ScreenshotCamera", rig.transform, typeof(Camera)).GetComponent<Camera>();
+		screenshotCamera.enabled = false;
 		var tornadoTarget = Obj("TornadoCarTarget", rig.transform);
 		tornadoTarget.transform.localPosition = new Vector3(0f, 15f, -30f);
 		var cameraFollow = Add<CameraFollow>(rig)
 			.Set("skyboxCameraParent", skyboxParent.transform).Set("skyboxCamera", skyboxCamera.transform)
 			.Set("cameraParent", cameraParent.transform).Set("tornadoCarTarget", tornadoTarget.transform)
-			.Set("screenshotTrans", Obj("ScreenshotCamera", rig.transform).transform);
+			.Set("screenshotTrans", screenshotCamera.transform);
 
 		Add<GameController>(Obj("GameController"))
 			.Set("firstNode", node.GetComponent<TrackNode>()).Set("nodesAhead", 5).Set("cameraFollow", cameraFollow)
@@ -276,7 +285,7 @@ public static class Scenes
 		cameraFollow.Set("deathScene", death);
 		Add<KeepInside>(camera);   // the camera held to the middle of the track
 
-		Add<ScreenshotManager>(Obj("ScreenshotManager"))
+		Add<ScreenshotManager>(Obj("ScreenshotManager")).Set("screenshotCamera", screenshotCamera)
 			.Set("polaroid", Get(deathMenu, "screenShot")).Set("scoreText", Txt("PolaroidScore", ((Image)Get(deathMenu, "screenShot")).transform));
 	}
 

@@ -87,10 +87,22 @@ public class GameController : MonoBehaviour
 		car.transform.position = firstNode.transform.position + firstNode.transform.up * car.verticalOffset;
 		car.transform.rotation = firstNode.transform.rotation;
 
-		// CharacterSplatRig copies the selected character's asset at death.
+		// CharacterSplatRig copies the selected character at death: its asset when Resources gave
+		// one, else the PrefabDirectory's copy, kept out of sight under an inactive holder (a copy
+		// of it is made active again).
 		LoadedObject character = LoadedObject.Create("Prefabs/Characters", GameData.selectedCharacter);
-		GameData.tornadoCharacter = character.prefab;
-		Destroy(character.gameObject);
+		if (character.prefab != null)
+		{
+			GameData.tornadoCharacter = character.prefab;
+			Destroy(character.gameObject);
+		}
+		else
+		{
+			GameObject holder = new GameObject("TornadoCharacter");
+			holder.SetActive(false);
+			character.transform.SetParent(holder.transform, false);
+			GameData.tornadoCharacter = character;
+		}
 
 		cameraFollow.SetFollowObject(car.transform);
 

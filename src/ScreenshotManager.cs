@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Captures the game view at crashes for the death menu's polaroid, and at death puts the last
+/// Captures the car at crashes for the death menu's polaroid, and at death puts the last
 /// picture and the run's score on it. Awake stores this as the static instance.
 /// </summary>
 public class ScreenshotManager : MonoBehaviour
@@ -13,6 +13,9 @@ public class ScreenshotManager : MonoBehaviour
 
 	[SerializeField]
 	private Text scoreText;
+
+	[SerializeField]
+	private Camera screenshotCamera;
 
 	private static ScreenshotManager instance;
 
@@ -29,7 +32,9 @@ public class ScreenshotManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Captures count frames in a row (2 for a big crash); the last one is kept.
+	/// Captures count frames in a row (2 for a big crash); the last one is kept. The picture is
+	/// taken through the screenshot camera, which CameraFollow keeps with the car, so the HUD and
+	/// tutorials are not in it.
 	/// </summary>
 	public void TakeScreenshot(int count)
 	{
@@ -40,13 +45,22 @@ public class ScreenshotManager : MonoBehaviour
 	{
 		for (int i = 0; i < count; i++)
 		{
-			// The game view can only be read once the frame has been drawn.
+			// One picture a frame, once the frame's scene is in place.
 			yield return new WaitForEndOfFrame();
 			if (screenshot != null)
 			{
 				Destroy(screenshot);
 			}
-			screenshot = ScreenCapture.CaptureScreenshotAsTexture();
+			RenderTexture target = new RenderTexture(Screen.width, Screen.height, 24);
+			screenshotCamera.targetTexture = target;
+			screenshotCamera.Render();
+			RenderTexture.active = target;
+			screenshot = new Texture2D(Screen.width, Screen.height);
+			screenshot.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
+			screenshot.Apply();
+			RenderTexture.active = null;
+			screenshotCamera.targetTexture = null;
+			Destroy(target);
 		}
 	}
 

@@ -92,7 +92,7 @@ public class RunTests : RunTest
 		Assert.True(LandsOnTheRoad(0.5f));
 		Assert.True(car.transform.position.z > 10f);
 		Assert.Same(car.transform, Field<Transform>(Find<CameraFollow>(), "objectToFollow"));
-		Assert.NotNull(GameData.tornadoCharacter);
+		Assert.Equal("character_cowgirl", ((LoadedObject)GameData.tornadoCharacter).Id());   // the copy the death scene takes
 		NoScriptErrors();
 	}
 
@@ -102,8 +102,13 @@ public class RunTests : RunTest
 		StartRun();
 		int score = int.Parse(Shown("ScoreText"));
 		var right = Vector3.Cross(Vector3.up, TrackNode.forward);
+		var wheels = car.GetComponentsInChildren<WheelModel>();
+		var screeches = wheels.Select(w => Field<AudioSource>(w, "tireScreech")).ToArray();
+		Assert.DoesNotContain(screeches, s => s.isPlaying);
 		Run("hold LeftArrow 0.5");
 		Assert.True(Vector3.Dot(body.velocity, right) < -1f);
+		Assert.Contains(screeches, s => s.isPlaying);   // the tires slide in a hard turn
+		Assert.Contains(wheels, w => Quaternion.Angle(w.transform.rotation, car.transform.rotation) > 10f);   // the front wheels turned with the steering
 		Run("hold RightArrow 1");
 		Assert.True(Vector3.Dot(body.velocity, right) > 1f);
 		Run("wait 1");

@@ -47,6 +47,16 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		/// <summary>Copies from RenderTexture.active; nothing was drawn there, so the texture stays blank.</summary>
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public void Apply() { }
+	}
+
+	public class RenderTexture : Texture
+	{
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		/// <summary>The texture ReadPixels reads from.</summary>
+		public static RenderTexture active { get; set; }
 	}
 
 	public sealed class Sprite : Object
@@ -56,14 +66,13 @@ namespace UnityEngine
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
 	}
 
-	public static class ScreenCapture
-	{
-		/// <summary>The game view as a blank texture (nothing is drawn), Screen.width wide and square: the stand-in Screen has no height.</summary>
-		public static Texture2D CaptureScreenshotAsTexture() { return new Texture2D(Screen.width, Screen.width); }
-	}
-
 	public class Camera : Behaviour
 	{
+		/// <summary>Where Render draws: a texture, or the screen when null.</summary>
+		public RenderTexture targetTexture { get; set; }
+		/// <summary>Nothing is drawn: the target stays blank.</summary>
+		public void Render() { }
+
 		/// <summary>The first enabled camera tagged "MainCamera".</summary>
 		public static Camera main
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider and WheelCollider (UnityEngine): shapes known by their world bounds; mesh colliders by their triangles.
+// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider, WheelCollider and WheelHit (UnityEngine): shapes known by their world bounds; mesh colliders by their triangles.
 using System;
 using System.Collections.Generic;
 
@@ -141,13 +141,35 @@ namespace UnityEngine
 		{
 			get { RaycastHit h; return GroundRay(out h); }
 		}
+		/// <summary>The wheel's centre, resting on the ground under it (or hanging at full suspension), turned by the steer angle.</summary>
+		public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+		{
+			RaycastHit h;
+			Vector3 up = transform.up;
+			pos = GroundRay(out h) ? h.point + up * scaledRadius : transform.TransformPoint(center) - up * suspensionDistance * Math.Abs(transform.lossyScale.y);
+			quat = transform.rotation * Quaternion.Euler(0f, steerAngle, 0f);
+		}
+		/// <summary>Whether the wheel is on the ground; the hit's sideways slip is the speed of the body at the wheel across the steered wheel, in metres a second.</summary>
+		public bool GetGroundHit(out WheelHit hit)
+		{
+			hit = default;
+			RaycastHit h;
+			if (!GroundRay(out h)) return false;
+			Rigidbody body = attachedRigidbody;
+			Vector3 v = body == null ? Vector3.zero : body.velocity + Vector3.Cross(body.angularVelocity, h.point - body.transform.position);
+			hit = new WheelHit { sidewaysSlip = Vector3.Dot(v, transform.rotation * Quaternion.Euler(0f, steerAngle, 0f) * Vector3.right) };
+			return true;
+		}
 		internal float scaledRadius { get { return radius * Math.Abs(transform.lossyScale.y); } }
+		// The last ray, reused while the frame and the wheel's place are the same.
+		int rayFrame = -1; Vector3 rayOrigin, rayDown; bool rayFound; RaycastHit rayHit;
 		/// <summary>The nearest hit of that ray.</summary>
 		internal bool GroundRay(out RaycastHit hit)
 		{
 			hit = default;
 			if (!enabled || !gameObject.activeInHierarchy) return false;
 			Vector3 o = transform.TransformPoint(center), down = -transform.up;
+			if (rayFrame == Time.frameCount && rayOrigin.Equals(o) && rayDown.Equals(down)) { hit = rayHit; return rayFound; }
 			float len = (radius + suspensionDistance) * Math.Abs(transform.lossyScale.y) + 0.05f;
 			Rigidbody own = attachedRigidbody;
 			bool found = false;
@@ -155,7 +177,13 @@ namespace UnityEngine
 			foreach (var c in Physics.CandidatesNear(o, o + down * len, Physics.AllLayers, QueryTriggerInteraction.Ignore))
 				if (own == null || c.attachedRigidbody != own)
 					if (Physics.RayHit(c, o, down, len, out h) && (!found || h.distance < hit.distance)) { hit = h; found = true; }
+			rayFrame = Time.frameCount; rayOrigin = o; rayDown = down; rayFound = found; rayHit = hit;
 			return found;
 		}
+	}
+
+	public struct WheelHit
+	{
+		public float sidewaysSlip { get; set; }
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for Unity Ads (UnityEngine.Advertisements): Advertisement, ShowOptions, ShowResult; ads "play" for one frame and answer what AdsStandIn says.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -32,6 +33,7 @@ namespace UnityEngine.Advertisements
 		/// <summary>The ad ends on the next frame, as a real one ends after Show has returned; then resultCallback gets AdsStandIn.Result.</summary>
 		public static void Show(string placementId, ShowOptions showOptions)
 		{
+			AdsStandIn.Shown.Add(placementId);
 			if (player == null)
 			{
 				var g = new GameObject("Advertisement");
@@ -57,5 +59,7 @@ namespace UnityEngine.Advertisements
 		public static bool Ready = true;
 		/// <summary>The result every shown ad reports (Finished unless set).</summary>
 		public static ShowResult Result = ShowResult.Finished;
+		/// <summary>The placements shown, in order, for the host to print and clear.</summary>
+		public static readonly List<string> Shown = new List<string>();
 	}
 }
