@@ -22,6 +22,21 @@ public class CrashTests : RunTest
 		return new[] { body.velocity.magnitude / speed, Field<float>(car, "targetTornadoProgress") - tornado, (mission == null ? 0 : mission.goalProgress) - progress };
 	}
 
+	/// <summary>Runs frames for that long, taking away the power-ups the track and its barns lay ahead, so that none
+	/// renews the one a test times.</summary>
+	static void RunWithoutOtherPowerUps(float seconds)
+	{
+		for (float t = 0f; t < seconds; t += Host.Step)
+		{
+			foreach (var p in Object.FindObjectsOfType<Pickup>())
+			{
+				var type = Field<Pickup.PickupType>(p, "pickupType");
+				if (type != Pickup.PickupType.COIN && type != Pickup.PickupType.KEY) Object.Destroy(p.gameObject);
+			}
+			Host.Frame();
+		}
+	}
+
 	/// <summary>Runs frames until the car has picked it up; returns the coins the run gained in that frame.</summary>
 	int PickUp(GameObject pickup)
 	{
@@ -87,7 +102,12 @@ public class CrashTests : RunTest
 	{
 		StartRun();
 		var node = Field<TrackNode>(car, "curNode");
-		var barn = Object.Instantiate(Field<Barn>(node, "barnPrefab"), car.transform.position + TrackNode.forward * 30f - Vector3.up * 3f, Quaternion.LookRotation(TrackNode.forward));
+		// On the ground where its doors stand (17 m in from its front), since the road may climb.
+		var at = car.transform.position + TrackNode.forward * 30f;
+		RaycastHit ground;
+		Assert.True(Physics.Raycast(at + TrackNode.forward * 17f + Vector3.up * 50f, Vector3.down, out ground, 100f, LayerMask.GetMask("Track")));
+		at.y = ground.point.y;
+		var barn = Object.Instantiate(Field<Barn>(node, "barnPrefab"), at, Quaternion.LookRotation(TrackNode.forward));
 		barn.transform.SetParent(node.nextNode.transform);
 		var door = barn.GetComponentInChildren<BarnDoor>().GetComponent<Rigidbody>();
 		for (int i = 0; i < 120 && door.velocity == Vector3.zero; i++) Run("wait 0.05");
@@ -107,7 +127,7 @@ public class CrashTests : RunTest
 		Assert.Null(cow.transform.parent);
 		var ragdoll = cow.GetComponentInChildren<Rigidbody>();
 		Assert.False(ragdoll.isKinematic);
-		Assert.True(ragdoll.velocity.y > 4.5f);   // the pop of 5, less a frame of gravity
+		Assert.InRange(ragdoll.velocity.y - body.velocity.y, 4f, 5.5f);   // the car's speed and a pop of 5 up
 		Assert.True(body.velocity.magnitude < 12f);
 		Assert.Equal(1, mission.goalProgress);
 		NoScriptErrors();
@@ -205,9 +225,9 @@ public class CrashTests : RunTest
 		StartRun();
 		Place("pickupObjs", 10f);
 		for (int i = 0; i < 120 && !car.HasShield(); i++) Host.Frame();
-		Run(Wait(seconds - 0.2f));
+		RunWithoutOtherPowerUps(seconds - 0.2f);
 		Assert.True(car.HasShield());
-		Run("wait 0.4");
+		RunWithoutOtherPowerUps(0.4f);
 		Assert.False(car.HasShield());
 	}
 
@@ -219,7 +239,7 @@ public class CrashTests : RunTest
 		for (int i = 0; i < 120 && !Field<bool>(car, "hasMagnet"); i++) Host.Frame();
 		float start = Time.time;
 		Assert.Equal(1, PickUp(Place("coinObj", 15f, 8f)));
-		Run(Wait(start + 6.2f - Time.time));
+		RunWithoutOtherPowerUps(start + 6.2f - Time.time);
 		Assert.False(Field<bool>(car, "hasMagnet"));
 	}
 

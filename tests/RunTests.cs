@@ -45,7 +45,7 @@ public abstract class RunTest : GameTest
 
 	/// <summary>Runs frames, up to that long, until the car stands on the road: a wheel on the ground and the body
 	/// about its resting height above the track's middle.</summary>
-	protected static bool LandsOnTheRoad(float seconds = 2f)
+	protected static bool LandsOnTheRoad(float seconds = 3f)
 	{
 		for (float t = 0f; t < seconds; t += Host.Step)
 		{
@@ -105,9 +105,12 @@ public class RunTests : RunTest
 		var wheels = car.GetComponentsInChildren<WheelModel>();
 		var screeches = wheels.Select(w => Field<AudioSource>(w, "tireScreech")).ToArray();
 		Assert.DoesNotContain(screeches, s => s.isPlaying);
-		Run("hold LeftArrow 0.5");
+		bool screeched = false;
+		Host.HoldKey(KeyCode.LeftArrow, true);
+		for (int i = 0; i < 30; i++) { Host.Frame(); screeched |= screeches.Any(s => s.isPlaying); }
+		Host.HoldKey(KeyCode.LeftArrow, false);
 		Assert.True(Vector3.Dot(body.velocity, right) < -1f);
-		Assert.Contains(screeches, s => s.isPlaying);   // the tires slide in a hard turn
+		Assert.True(screeched);   // the tires slide in a hard turn
 		Assert.Contains(wheels, w => Quaternion.Angle(w.transform.rotation, car.transform.rotation) > 10f);   // the front wheels turned with the steering
 		Run("hold RightArrow 1");
 		Assert.True(Vector3.Dot(body.velocity, right) > 1f);

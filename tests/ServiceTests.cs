@@ -120,6 +120,7 @@ public class ServiceTests : GameTest
 		var manager = MissionsManager.Instance();
 		var first = Enumerable.Range(0, 3).Select(Mission).ToArray();
 		Assert.Equal(3, first.Select(m => m.goal).Distinct().Count());
+		foreach (var m in first) m.modifier = MissionModifier.NONE;   // counted in any run
 		bool? raised = null;
 		manager.missionSetCompleteDelegate += up => raised = up;
 

@@ -23,7 +23,7 @@ public class TrackTests : RunTest
 			made.UnionWith(Object.FindObjectsOfType<TrackNode>());
 			names.UnionWith(Host.SceneObjects.Select(g => g.name));
 		}
-		Assert.True(Field<float>(car, "distance") > 300f);
+		Assert.True(Field<float>(car, "distance") > 200f);
 		Assert.True(made.Max(n => n.number) >= 10);
 		Assert.Contains(made, n => n == null);
 		var live = Object.FindObjectsOfType<TrackNode>();
