@@ -147,7 +147,7 @@ namespace UnityEngine
 			RaycastHit h;
 			Vector3 up = transform.up;
 			pos = GroundRay(out h) ? h.point + up * scaledRadius : transform.TransformPoint(center) - up * suspensionDistance * Math.Abs(transform.lossyScale.y);
-			quat = transform.rotation * Quaternion.Euler(0f, steerAngle, 0f);
+			quat = steered;
 		}
 		/// <summary>Whether the wheel is on the ground; the hit's sideways slip is the speed of the body at the wheel across the steered wheel, in metres a second.</summary>
 		public bool GetGroundHit(out WheelHit hit)
@@ -157,9 +157,10 @@ namespace UnityEngine
 			if (!GroundRay(out h)) return false;
 			Rigidbody body = attachedRigidbody;
 			Vector3 v = body == null ? Vector3.zero : body.velocity + Vector3.Cross(body.angularVelocity, h.point - body.transform.position);
-			hit = new WheelHit { sidewaysSlip = Vector3.Dot(v, transform.rotation * Quaternion.Euler(0f, steerAngle, 0f) * Vector3.right) };
+			hit = new WheelHit { sidewaysSlip = Vector3.Dot(v, steered * Vector3.right) };
 			return true;
 		}
+		Quaternion steered { get { return transform.rotation * Quaternion.Euler(0f, steerAngle, 0f); } }
 		internal float scaledRadius { get { return radius * Math.Abs(transform.lossyScale.y); } }
 		// The last ray, reused while the frame and the wheel's place are the same.
 		int rayFrame = -1; Vector3 rayOrigin, rayDown; bool rayFound; RaycastHit rayHit;
