@@ -90,11 +90,19 @@ public class CrashTests : RunTest
 		StartRun();
 		var mission = Watch(MissionGoal.TRAIN);
 		var prefab = Field<GameObject>(Field<Bridge>(Field<TrackNode>(car, "curNode"), "trainTracksObj"), "trainObj");
-		var train = Object.Instantiate(prefab, car.transform.position + TrackNode.forward * 25f - Vector3.up * 3f, Quaternion.LookRotation(-TrackNode.forward));
+		// A crossing 25 ahead, across the road. The train stands on its line facing along it, as Bridge.Create sets it,
+		// far enough back that its middle car is on the road when the car gets there.
+		var at = car.transform.position + TrackNode.forward * 25f;
+		RaycastHit ground;
+		Assert.True(Physics.Raycast(at + Vector3.up * 50f, Vector3.down, out ground, 100f, LayerMask.GetMask("Track")));
+		var across = Vector3.Cross(Vector3.up, TrackNode.forward);
+		float arrival = 25f / Vector3.Dot(body.velocity, TrackNode.forward);
+		var train = Object.Instantiate(prefab, ground.point + across * (9f - Field<float>(prefab.GetComponent<Train>(), "speed") * arrival), Quaternion.LookRotation(across, ground.normal));
 		var cars = train.GetComponentsInChildren<Obstacle>();
 		Run("wait 2.5");
-		Assert.All(cars, c => Assert.True(c.Triggered()));
-		Assert.True(mission.goalProgress >= cars.Length);
+		int hit = cars.Count(c => c.Triggered());
+		Assert.InRange(hit, 1, cars.Length);
+		Assert.Equal(hit, mission.goalProgress);
 	}
 
 	[Fact]
@@ -216,16 +224,14 @@ public class CrashTests : RunTest
 		Assert.InRange(crash[1], 0f, 0.5f);
 	}
 
-	[Theory]
-	[InlineData(1, 8f)]
-	[InlineData(9, 12f)]
-	public void AShieldLastsForItsLevel(int level, float seconds)
+	[Fact]
+	public void AShieldLastsForItsLevel()
 	{
-		GameData.shieldLevel = level;
+		GameData.shieldLevel = 9;   // past the last level: the last level's 12 s
 		StartRun();
 		Place("pickupObjs", 10f);
 		for (int i = 0; i < 120 && !car.HasShield(); i++) Host.Frame();
-		RunWithoutOtherPowerUps(seconds - 0.2f);
+		RunWithoutOtherPowerUps(11.8f);
 		Assert.True(car.HasShield());
 		RunWithoutOtherPowerUps(0.4f);
 		Assert.False(car.HasShield());

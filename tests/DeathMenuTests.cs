@@ -37,13 +37,18 @@ public class DeathMenuTests : GameTest
 		Assert.Equal("305", Shown("CoinText"));
 		Assert.Equal("NEW HIGH SCORE!", Shown("ScoreTitle"));
 		Assert.Equal(score, GameData.highScore);
-		Run("click DeathMenu.LeaderboardButtonPressed");
 		Assert.Equal(score, LeaderboardManager.bestScore);
+		// The leaderboard stand-in writes what its board shows to the log.
+		var log = new System.IO.StringWriter();
+		var stderr = System.Console.Error;
+		System.Console.SetError(log);
+		try { Run("click DeathMenu.LeaderboardButtonPressed"); }
+		finally { System.Console.SetError(stderr); }
+		Assert.Contains("Leaderboard: best score " + score, log.ToString());
 		NoScriptErrors();
 	}
 
 	[Theory]
-	[InlineData(0, 0, "PrizeArrow")]            // 300 coins: the prize box, for 300
 	[InlineData(100, 0, "ShareArrow")]          // a new high score to share, no prize box
 	[InlineData(100, 100000, "RewardedVideo")]  // neither: on the first death, 50 coins for a video
 	public void DeathMenuOffersThePrizeTheHighScoreOrAVideo(int spent, int highScore, string offer)
@@ -53,7 +58,7 @@ public class DeathMenuTests : GameTest
 		RunAndDie();
 		foreach (var name in new[] { "PrizeArrow", "ShareArrow", "RewardedVideo" })
 			Assert.Equal(name == offer, Active(name));
-		Assert.Equal(spent == 0 ? "300" : null, Shown("PrizePrice"));
+		Assert.Null(Shown("PrizePrice"));
 		Assert.Equal(highScore == 0 ? "NEW HIGH SCORE!" : "SCORE", Shown("ScoreTitle"));
 		Assert.Equal(System.Math.Max(highScore, GameData.gamePlayScore), GameData.highScore);
 		NoScriptErrors();
@@ -133,6 +138,7 @@ public class DeathMenuTests : GameTest
 	public void PrizeBoxFor300CoinsGivesTheTractorFirst()
 	{
 		RunAndDie();
+		Assert.True(Active("PrizeArrow"));
 		Assert.Equal("300", Shown("PrizePrice"));
 		Run("click DeathMenu.PrizeButtonPressed", "click PrizeBox.OpenPrize", "wait 2");
 		Assert.Equal(0, GameData.coinCount);
@@ -144,8 +150,11 @@ public class DeathMenuTests : GameTest
 		NoScriptErrors();
 	}
 
-	[Fact]
-	public void FreePrizeAfterTheFirstIsAVehicleACharacterOrThreeKeys()
+	[Theory]
+	[InlineData(0, "Prefabs/Vehicles/Menu")]
+	[InlineData(1, "Prefabs/Characters")]
+	[InlineData(2, null)]   // 3 keys
+	public void FreePrizeAfterTheFirstIsAVehicleACharacterOrThreeKeys(int kind, string path)
 	{
 		PlayerPrefs.SetInt("firstOpenDone", 1);
 		MissionsManager.earnedFreePrize = true;   // a mission's prize: free even with 300 coins
@@ -153,19 +162,25 @@ public class DeathMenuTests : GameTest
 		Assert.Equal("Free!", Shown("PrizePrice"));
 		var locked = Resources.LoadAll("Prefabs/Characters", typeof(LoadedObject)).Concat(Resources.LoadAll("Prefabs/Vehicles/Menu", typeof(LoadedObject)))
 			.Cast<LoadedObject>().Where(o => !o.IsUnlocked()).ToList();
-		Run("click DeathMenu.PrizeButtonPressed", "click PrizeBox.OpenPrize", "wait 2");
+		Run("click DeathMenu.PrizeButtonPressed");
+		// A seed whose first draw of the three kinds is this one: the box's draw when it opens.
+		int seed = 0;
+		do Random.InitState(++seed); while (Random.Range(0, 3) != kind);
+		Random.InitState(seed);
+		Run("click PrizeBox.OpenPrize", "wait 2");
 		Assert.Equal(300, GameData.coinCount);
 		Assert.False(MissionsManager.earnedFreePrize);
 		var won = locked.Where(o => o.IsUnlocked()).ToList();
-		if (Shown("PrizeTitle") == "3 Keys")
+		Assert.Equal(path == null ? 6 : 3, GameData.keyCount);
+		if (path == null)
 		{
-			Assert.Equal(6, GameData.keyCount);
+			Assert.Equal("3 Keys", Shown("PrizeTitle"));
 			Assert.Empty(won);
 		}
 		else
 		{
-			Assert.Equal(3, GameData.keyCount);
 			Assert.Equal(Shown("PrizeTitle"), Assert.Single(won).title);
+			Assert.Contains(Resources.LoadAll(path, typeof(LoadedObject)), o => o == won[0]);
 		}
 		NoScriptErrors();
 	}

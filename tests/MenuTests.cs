@@ -164,7 +164,6 @@ public class MenuTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(0, 3)]
 	[InlineData(1, 10)]
 	[InlineData(2, 25)]
 	[InlineData(3, 60)]

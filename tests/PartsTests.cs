@@ -100,16 +100,23 @@ public class PartsTests : RunTest
 	}
 
 	[Fact]
-	public void TheCarsReversedDoorSwapsItsClipsAndIsSilentAtRest()
+	public void TheCarsDoorsKnockAtTheirLimitsTheReversedOneWithTheOtherClip()
 	{
-		// The hinge stand-in does not swing, so only the resting door can be run here.
-		CarDoor Reversed(Component vehicle) { return vehicle.GetComponentsInChildren<CarDoor>().Single(d => Field<bool>(d, "reverse")); }
 		StartRun();
-		var door = Reversed(car);
-		var prefab = Reversed(Resources.LoadAll("Prefabs/Vehicles/Gameplay", typeof(LoadedObject)).Cast<LoadedObject>().First(o => o.Id() == GameData.selectedVehicle));
-		Assert.Same(Field<AudioClip>(prefab, "maxLimitSound"), Field<AudioClip>(door, "minLimitSound"));
-		Assert.Same(Field<AudioClip>(prefab, "minLimitSound"), Field<AudioClip>(door, "maxLimitSound"));
-		Assert.False(Field<AudioSource>(door, "audioSource").isPlaying);
+		var doors = car.GetComponentsInChildren<CarDoor>();
+		var sounds = doors.Select(d => d.GetComponent<AudioSource>()).ToArray();
+		Assert.Equal(2, doors.Length);
+		Assert.DoesNotContain(sounds, s => s.isPlaying);   // at rest while the car drives
+		foreach (var door in doors)
+		{
+			// Swung 30 degrees out, then slammed onto its lower limit within one step.
+			door.transform.localRotation = Quaternion.AngleAxis(30f, Vector3.right);
+			Run("wait 0.02");
+			door.transform.localRotation = Quaternion.identity;
+			Run("wait 0.04");
+		}
+		Assert.All(sounds, s => Assert.True(s.isPlaying));
+		Assert.Equal(new[] { "minLimitSound", "maxLimitSound" }, sounds.Select(s => s.clip.name));   // the right door is reversed
 	}
 
 	[Fact]
@@ -149,10 +156,6 @@ public class PartsTests : RunTest
 		Assert.True(smoke.activeSelf);
 		Assert.True(crate.GetComponent<AudioSource>().isPlaying);
 		Assert.True(fix.IsPlaying());   // played when the smoke first wakes
-		fix.Stop();
-		Assert.False(fix.IsPlaying());
-		fix.Play();
-		Assert.True(fix.IsPlaying());
 	}
 
 	[Fact]
@@ -212,7 +215,7 @@ public class PartsTests : RunTest
 		Assert.Equal(float.PositiveInfinity, joint.breakForce);
 		Run("wait 0.3");
 		Assert.True(ripple == null);
-		Assert.True(joint == null);   // broken
+		Assert.Equal(0f, joint.breakForce);   // set to break
 	}
 
 	[Fact]

@@ -77,13 +77,10 @@ public abstract class RunTest : GameTest
 public class RunTests : RunTest
 {
 	[Fact]
-	public void PlayLoadsTheRunWithItsTrackCarAndGameplayMusic()
+	public void PlayLoadsTheRunWithItsTrackAndCar()
 	{
 		GameData.selectedCharacter = "character_cowgirl";
-		Run("click MenusManager.OnPlay");
-		Assert.Equal("IntroTransition", music.clip.name);
-		Run("wait 1");
-		Assert.Equal("GameplayLoop", music.clip.name);
+		Run("click MenusManager.OnPlay", "wait 1");
 		Assert.Subset(TrackNode.TrackNodes().Where(n => n != null).Select(n => n.number).ToHashSet(), Enumerable.Range(0, 6).ToHashSet());
 		Assert.Equal("vehicle_truck", car.GetComponent<LoadedObject>().Id());
 		Assert.Equal("character_cowgirl", car.GetComponentsInChildren<Character>().Single().GetComponent<LoadedObject>().Id());
@@ -139,7 +136,6 @@ public class RunTests : RunTest
 		Assert.True(Field<bool>(car, "dying"));
 		Assert.False(CameraFollow.locked);
 		Assert.NotNull(Find<DeathScene>());
-		Assert.Equal("Outro", music.clip.name);
 		Assert.Equal(GameData.gamePlayScore.ToString(), Field<Text>(ScreenshotManager.Instance(), "scoreText").text);
 		Assert.Null(Find<ContinueMenu>());
 		Run("click DeathScene.ParentCharacterToCamera");

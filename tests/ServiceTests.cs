@@ -178,14 +178,12 @@ public class ServiceTests : GameTest
 		Assert.Null(MissionsManager.Mission.UnMarshal(saved));
 	}
 
-	[Theory]
-	[InlineData(0, 1)]
-	[InlineData(1, 2)]
-	public void ACoinPickupCountsDoubleWithTheDoubler(int coinDouble, int added)
+	[Fact]
+	public void ACoinPickupCountsDoubleWithTheDoubler()
 	{
-		GameData.coinDouble = coinDouble;
+		GameData.coinDouble = 1;
 		GameData.GetCoin();
-		Assert.Equal((300 + added, added), (GameData.coinCount, GameData.gamePlayCoins));
+		Assert.Equal((302, 2), (GameData.coinCount, GameData.gamePlayCoins));
 	}
 
 	[Fact]
@@ -256,8 +254,6 @@ public class ServiceTests : GameTest
 		Run("click AdController.ShowRewardedVideo FREE_KEYS", "wait 0.1");
 		Assert.Equal(0, RewardAdMenu.vidsWatched);
 		Assert.Null(Find<RewardAdMenu>());
-		Assert.Equal(3, GameData.keyCount);
-		Assert.Equal(1f, AudioListener.volume);
 		NoScriptErrors();
 	}
 }

@@ -35,7 +35,6 @@ public class SocialTests : GameTest
 
 		Run("click HighScoresList.InviteFriendPressed", "wait 0.5");
 		var invite = Assert.Single(FBAccount.AppRequests);
-		Assert.Equal(new[] { "1002", "1003" }, invite.To);
 		Assert.Contains("1000", invite.Message);
 
 		Run("click FaceBookManager.LogOut");

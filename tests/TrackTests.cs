@@ -12,6 +12,7 @@ public class TrackTests : RunTest
 		StartRun();
 		var made = new HashSet<TrackNode>();
 		var names = new HashSet<string>();
+		var crossings = new HashSet<string>();
 		float farthest = 0f;
 		// A player who drives straight on, and continues for keys whenever the tornado catches up.
 		for (int i = 0; i < 100; i++)
@@ -22,6 +23,15 @@ public class TrackTests : RunTest
 			farthest = Mathf.Max(farthest, car.transform.position.magnitude);
 			made.UnionWith(Object.FindObjectsOfType<TrackNode>());
 			names.UnionWith(Host.SceneObjects.Select(g => g.name));
+			// A river, train or barn crossing is built with its node's mesh.
+			foreach (var n in Object.FindObjectsOfType<TrackNode>().Where(n => n.GetComponent<MeshCollider>().sharedMesh != null))
+			{
+				string kind = Field<object>(n, "crossingType").ToString();
+				crossings.Add(kind);
+				if (kind == "River") Assert.NotNull(n.GetComponentInChildren<Water>());
+				if (kind == "Train") Assert.Contains(n.GetComponentsInChildren<Bridge>(), b => b.GetComponentInChildren<Train>() != null);
+				if (kind == "Barn") Assert.NotNull(n.GetComponentInChildren<Barn>());
+			}
 		}
 		Assert.True(Field<float>(car, "distance") > 200f);
 		Assert.True(made.Max(n => n.number) >= 10);
@@ -34,9 +44,9 @@ public class TrackTests : RunTest
 		Assert.Contains(Object.FindObjectsOfType<Obstacle>(), o => !(o is FencePost) && !(o is FenceBoard));
 		Assert.Contains("Coin(Clone)", names);
 		Assert.True(TrackNode.nextPickup > 250f);
-		// A reused post starts without boards: it holds at most the six one node gives it (two to each neighbour, two to a spur).
-		Assert.All(Object.FindObjectsOfType<FencePost>(), p => Assert.InRange(Field<List<FenceBoard>>(p, "boards").Count, 0, 6));
-		Assert.True(names.Overlaps(new[] { "Water(Clone)", "TrainTracks(Clone)", "Barn(Clone)", "Corn(Clone)", "Cow(Clone)", "Rabbit(Clone)", "Chicken(Clone)", "HayBale(Clone)" }));
+		// A reused post starts without boards: it holds two for each neighbour and two for a spur, at most six.
+		Assert.All(Object.FindObjectsOfType<FencePost>(), p => Assert.InRange(Field<List<FenceBoard>>(p, "boards").Count, 2, 6));
+		Assert.True(crossings.Overlaps(new[] { "River", "Train", "Barn" }));
 		NoScriptErrors();
 	}
 

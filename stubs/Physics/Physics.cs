@@ -279,6 +279,8 @@ namespace UnityEngine
 			moves.Sort((p, q) => p.Item4.CompareTo(q.Item4));
 			foreach (var m in moves) { m.Item1.transform.position = m.Item2; m.Item1.transform.rotation = m.Item3; }
 			foreach (var m in moves) RestOnWheels(m.Item1);
+			foreach (var j in Joint.all)
+				if (j is HingeJoint h && !h.destroyed && h.go.activeInHierarchy && !World.IsAsset(h.go)) h.Measure(dt);
 
 			// Colliders of bodies that moved (or are new) are tested against the colliders near them; earlier pairs are re-checked.
 			var moving = new List<Collider>();
