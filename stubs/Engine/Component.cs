@@ -10,12 +10,10 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public override string name { get { return go == null ? base.name : go.name; } set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public bool CompareTag(string t) { return go.CompareTag(t); }
 
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }

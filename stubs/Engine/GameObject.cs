@@ -14,7 +14,6 @@ namespace UnityEngine
 		public Transform transform { get { return _transform; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public GameObject gameObject { get { return this; } }
 
 		public GameObject(string name) : this(name, false) { }
 		internal GameObject(string name, bool asset, Type transformType = null)

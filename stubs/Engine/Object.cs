@@ -24,16 +24,13 @@ namespace UnityEngine
 			return ReferenceEquals(a, b);
 		}
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
-		public static implicit operator bool(Object o) { return !IsNull(o); }
 
 		public static Object Instantiate(Object original) { return World.Instantiate(original, null, false, default, default, false); }
 		public static Object Instantiate(Object original, Transform parent) { return World.Instantiate(original, parent, false, default, default, false); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return World.Instantiate(original, null, false, position, rotation, true); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return World.Instantiate(original, parent, false, position, rotation, true); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		public static void Destroy(Object obj) { World.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { World.Destroy(obj, t); }

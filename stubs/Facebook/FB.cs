@@ -8,15 +8,14 @@ namespace Facebook.Unity
 	public delegate void HideUnityDelegate(bool isUnityShown);
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET }
 
 	public class AccessToken
 	{
 		public static AccessToken CurrentAccessToken { get; internal set; }
-		public string UserId { get; private set; }
 		public IEnumerable<string> Permissions { get; private set; }
 
-		internal AccessToken(string userId, List<string> permissions) { UserId = userId; Permissions = permissions; }
+		internal AccessToken(List<string> permissions) { Permissions = permissions; }
 	}
 
 	public static class FB
@@ -31,20 +30,20 @@ namespace Facebook.Unity
 			FBAccount.Answer(1, () => { IsInitialized = true; if (onInitComplete != null) onInitComplete(); });
 		}
 
-		/// <summary>The login dialog: refused, it answers Cancelled; accepted, the token holds the requested permissions the account grants (added to any it held).</summary>
+		/// <summary>The login dialog: refused, it answers cancelled; accepted, the token holds the requested permissions the account grants (added to any it held).</summary>
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
 			FBAccount.Answer(DialogFrames, () =>
 			{
 				FBResult result;
 				if (!FBAccount.AcceptsLogin)
-					result = new FBResult("{\"cancelled\":true}") { Cancelled = true };
+					result = new FBResult("{\"cancelled\":true}");
 				else
 				{
 					List<string> granted = IsLoggedIn ? new List<string>(AccessToken.CurrentAccessToken.Permissions) : new List<string>();
 					foreach (string p in permissions ?? new string[0])
 						if (FBAccount.GrantedPermissions.Contains(p) && !granted.Contains(p)) granted.Add(p);
-					AccessToken.CurrentAccessToken = new AccessToken(FBAccount.UserId, granted);
+					AccessToken.CurrentAccessToken = new AccessToken(granted);
 					result = new FBResult(Json.Serialize(new Dictionary<string, object> { { "user_id", FBAccount.UserId }, { "granted_permissions", granted } }));
 				}
 				if (callback != null) callback(result);
@@ -73,7 +72,7 @@ namespace Facebook.Unity
 					result = new FBResult(null) { Error = "Not logged in" };
 				else
 				{
-					FBAccount.SentAppRequest sent = new FBAccount.SentAppRequest { Message = message, Title = title, To = new List<string>(to ?? FBAccount.Friends.Keys) };
+					FBAccount.SentAppRequest sent = new FBAccount.SentAppRequest { Message = message, To = new List<string>(to ?? FBAccount.Friends.Keys) };
 					FBAccount.AppRequests.Add(sent);
 					result = new FBResult(Json.Serialize(new Dictionary<string, object> { { "request", FBAccount.AppRequests.Count.ToString() }, { "to", sent.To } }));
 				}
@@ -81,6 +80,7 @@ namespace Facebook.Unity
 			});
 		}
 
-		public static void ActivateApp() { FBAccount.AppEvents.Add("fb_mobile_activate_app"); }
+		/// <summary>Logs the app's activation with the SDK's analytics: no analytics are kept here.</summary>
+		public static void ActivateApp() { }
 	}
 }

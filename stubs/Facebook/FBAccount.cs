@@ -10,7 +10,7 @@ namespace Facebook.Unity
 	{
 		public class SentAppRequest
 		{
-			public string Message, Title;
+			public string Message;
 			public List<string> To;
 		}
 
@@ -21,12 +21,11 @@ namespace Facebook.Unity
 		public static bool AcceptsLogin { get; private set; }
 		public static List<string> GrantedPermissions { get; private set; } = new List<string>();
 		public static readonly List<SentAppRequest> AppRequests = new List<SentAppRequest>();
-		public static readonly List<string> AppEvents = new List<string>();
 
 		static readonly List<KeyValuePair<int, Action>> answers = new List<KeyValuePair<int, Action>>();
 		static Dispatcher dispatcher;
 
-		/// <summary>Sets the account and starts afresh: logged out, not initialised, no answers pending, no requests or events kept. Call it before loading the scene that holds FaceBookManager.</summary>
+		/// <summary>Sets the account and starts afresh: logged out, not initialised, no answers pending, no requests kept. Call it before loading the scene that holds FaceBookManager.</summary>
 		public static void Set(string userId, string firstName, Dictionary<string, string> friends, bool acceptsLogin, params string[] grantedPermissions)
 		{
 			UserId = userId;
@@ -38,7 +37,6 @@ namespace Facebook.Unity
 			FB.IsInitialized = false;
 			answers.Clear();
 			AppRequests.Clear();
-			AppEvents.Clear();
 		}
 
 		internal static void Answer(int frames, Action answer)

@@ -8,7 +8,6 @@ namespace Facebook.Unity
 	public interface IResult
 	{
 		string Error { get; }
-		bool Cancelled { get; }
 		IDictionary<string, object> ResultDictionary { get; }
 		string RawResult { get; }
 	}
@@ -23,7 +22,6 @@ namespace Facebook.Unity
 	internal class FBResult : ILoginResult, IGraphResult, IAppRequestResult
 	{
 		public string Error { get; set; }
-		public bool Cancelled { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; private set; }
 		public string RawResult { get; private set; }
 		public Texture2D Texture { get; set; }

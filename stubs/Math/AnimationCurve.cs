@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public float time, value, inTangent, outTangent;
 		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 	}
 
 	[Serializable]
@@ -16,12 +15,7 @@ namespace UnityEngine
 	{
 		[SerializeField] Keyframe[] m_Curve = new Keyframe[0];
 		public AnimationCurve() { }
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-		public Keyframe[] keys
-		{
-			get { return (Keyframe[])m_Curve.Clone(); }
-			set { m_Curve = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Array.Sort(m_Curve, (p, q) => p.time.CompareTo(q.time)); }
-		}
+		public AnimationCurve(params Keyframe[] keys) { m_Curve = (Keyframe[])keys.Clone(); Array.Sort(m_Curve, (p, q) => p.time.CompareTo(q.time)); }
 		public float Evaluate(float time)
 		{
 			var k = m_Curve;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Color and Color32 (UnityEngine): float and byte RGBA colours with conversions.
+// Stand-in for Unity's Color and Color32 (UnityEngine): float and byte RGBA colours.
 using System;
 
 namespace UnityEngine
@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color red { get { return new Color(1, 0, 0, 1); } }
 		public static Color green { get { return new Color(0, 1, 0, 1); } }
@@ -18,9 +17,6 @@ namespace UnityEngine
 		public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
 		public static bool operator ==(Color x, Color y) { float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a; return dr * dr + dg * dg + db * db + da * da < 1e-10f; }
 		public static bool operator !=(Color x, Color y) { return !(x == y); }
-		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-		public static implicit operator Color32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
-		static byte B(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 
 		public bool Equals(Color o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
 		public override bool Equals(object o) { return o is Color c && Equals(c); }

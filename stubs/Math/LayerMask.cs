@@ -7,7 +7,6 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		[SerializeField] int m_Mask;
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
 		public static implicit operator int(LayerMask m) { return m.m_Mask; }
 		public static implicit operator LayerMask(int i) { return new LayerMask { m_Mask = i }; }
 

@@ -11,11 +11,9 @@ namespace UnityEngine
 		public const float Rad2Deg = 180f / PI;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int i) { return Math.Abs(i); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Acos(float f) { return (float)Math.Acos(f); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }

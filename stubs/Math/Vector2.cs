@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector2 (UnityEngine): 2D vector maths; == is approximate as Unity documents it.
+// Stand-in for Unity's Vector2 (UnityEngine): a pair of floats.
 using System;
 
 namespace UnityEngine
@@ -8,21 +8,6 @@ namespace UnityEngine
 	{
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 one { get { return new Vector2(1, 1); } }
-
-		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-		public float sqrMagnitude { get { return x * x + y * y; } }
-
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 1e-10f; }
-		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
 		public bool Equals(Vector2 o) { return x == o.x && y == o.y; }
 		public override bool Equals(object o) { return o is Vector2 v && Equals(v); }

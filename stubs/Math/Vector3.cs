@@ -65,8 +65,6 @@ namespace UnityEngine
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
 		public bool Equals(Vector3 o) { return x == o.x && y == o.y && z == o.z; }
 		public override bool Equals(object o) { return o is Vector3 v && Equals(v); }

@@ -11,7 +11,6 @@ namespace UnityEngine
 
 	public sealed class AnimationState
 	{
-		public string name { get; internal set; }
 		public AnimationClip clip { get; internal set; }
 		public float length { get { return clip == null ? 0f : clip.length; } }
 	}
@@ -25,7 +24,7 @@ namespace UnityEngine
 		/// <summary>The clip of that name: only the default clip is known here.</summary>
 		AnimationState Find(string name)
 		{
-			return clip != null && clip.name == name ? new AnimationState { name = name, clip = clip } : null;
+			return clip != null && clip.name == name ? new AnimationState { clip = clip } : null;
 		}
 
 		void Advance()
@@ -79,7 +78,7 @@ namespace UnityEngine
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
 	}
 
-	public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+	public enum ParticleSystemSimulationSpace { World = 1 }
 
 	public class ParticleSystem : Component
 	{

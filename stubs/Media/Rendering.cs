@@ -1,7 +1,7 @@
 // Stand-in for Unity's rendering types (UnityEngine): renderers, materials, textures, sprites, cameras and lights keep their settings; nothing is drawn.
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+	public enum ShadowCastingMode { Off = 0, On = 1 }
 }
 
 namespace UnityEngine
@@ -61,9 +61,7 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
 	}
 
 	public class Camera : Behaviour

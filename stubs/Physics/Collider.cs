@@ -1,4 +1,4 @@
-// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider, WheelCollider and WheelHit (UnityEngine): shapes known by their world bounds; mesh colliders by their triangles.
+// Stand-in for Unity's Collider, BoxCollider, MeshCollider, WheelCollider and WheelHit (UnityEngine): shapes known by their world bounds; mesh colliders by their triangles.
 using System;
 using System.Collections.Generic;
 
@@ -46,36 +46,6 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 		internal override bool LocalBox(out Bounds b) { b = new Bounds(center, size); return true; }
-	}
-
-	public class SphereCollider : Collider
-	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-		internal override bool LocalBox(out Bounds b)
-		{
-			Vector3 s = transform.lossyScale;
-			float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-			b = new Bounds(center, new Vector3(Div(r, s.x), Div(r, s.y), Div(r, s.z)) * 2f);
-			return true;
-		}
-		static float Div(float a, float b) { return b == 0f ? 0f : Math.Abs(a / b); }
-	}
-
-	public class CapsuleCollider : Collider
-	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-		public float height { get; set; } = 2f;
-		/// <summary>Axis of the capsule: 0 x, 1 y, 2 z.</summary>
-		public int direction { get; set; } = 1;
-		internal override bool LocalBox(out Bounds b)
-		{
-			var size = Vector3.one * radius * 2f;
-			size[direction] = Math.Max(height, radius * 2f);
-			b = new Bounds(center, size);
-			return true;
-		}
 	}
 
 	public class MeshCollider : Collider

@@ -10,7 +10,7 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
+		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112
 	}
 
 	public sealed class Rigidbody : Component

@@ -1,7 +1,7 @@
 // Stand-in for Unity UI (UnityEngine.UI, UnityEngine): text, images, buttons, canvas groups, scroll views, layout elements and TextMesh keep what is set; nothing is drawn.
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft = 0, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleCenter = 4, MiddleRight = 5 }
 
 	public sealed class CanvasGroup : Behaviour
 	{
