@@ -475,16 +475,15 @@ public class Animal : PooledPrefab
                 if (particleSystem.simulationSpace == ParticleSystemSimulationSpace.World)
                 {
                     ParticleSystem.Particle[] particles = new ParticleSystem.Particle[particleSystem.maxParticles];
-                    particleSystem.GetParticles(particles);
+                    int count = particleSystem.GetParticles(particles);
 
-                    for (int i = 0; i < particles.Length; i++)
+                    for (int i = 0; i < count; i++)
                     {
                         particles[i].position += shift;
                     }
 
-                    // The buffer is sized to maxParticles, so the slots past the live count are
-                    // written back as well.
-                    particleSystem.SetParticles(particles, particles.Length);
+                    // Only the live particles are written back.
+                    particleSystem.SetParticles(particles, count);
                 }
             }
         }

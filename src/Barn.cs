@@ -280,7 +280,7 @@ public class Barn : MonoBehaviour
 					}
 				}
 			}
-			else if(placedPost0)
+			else if(!placedPost0)
 			{
 				pos1 = Vector3.Lerp(fencePostOptions_left[0].position, fencePostOptions_middle[0].position, 0.5f);
 				pos2 = Vector3.Lerp(fencePostOptions_left[2].position, fencePostOptions_middle[2].position, 0.5f);

@@ -44,9 +44,9 @@ public class CameraFollow : MonoBehaviour {
 				
 				cameraParent.position = car.CameraStartPosition();
 				cameraParent.rotation = car.CameraStartRotation();
+				
+				screenshotTrans.SetParent(car.transform);
 			}
-			
-			screenshotTrans.SetParent(car.transform);
 		}
 	}	
 	
@@ -79,7 +79,7 @@ public class CameraFollow : MonoBehaviour {
 		skyboxCamera.localPosition = skyboxCameraPos;
 		skyboxCamera.localRotation = skyboxCameraRot;
 		
-		transform.position = car.CameraFollowPosition() + offset;
+		transform.position = car.transform.position + offset;
 		transform.rotation = Quaternion.LookRotation(car.transform.forward);
 		curOffset = offset;
 		

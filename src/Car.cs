@@ -302,7 +302,7 @@ public class Car : MonoBehaviour {
 				transform.position += (CameraFollow.endCarTarget.position - transform.position).normalized * 9.0f * timeSinceDeath*timeSinceDeath * Time.deltaTime;
 				this.transform.Rotate(Vector3.up * 300.0f * Time.deltaTime * timeSinceDeath * timeSinceDeath, Space.World);
 			}
-			engineLoop.volume = Mathf.MoveTowards(engineLoop.volume, 0.0f, 0.1f * Time.deltaTime) * engineSoundMultiplier;
+			engineLoop.volume = Mathf.MoveTowards(engineLoop.volume, 0.0f, 0.1f * Time.deltaTime * engineSoundMultiplier);
 			return;
 		}
 
@@ -871,14 +871,14 @@ public class Car : MonoBehaviour {
 				foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>()) {
 					if (ps.simulationSpace == ParticleSystemSimulationSpace.World) {
 						// World-space particles do not move with the shift, so each one is offset
-						// by the same amount to stay in place visually. The buffer is sized to
-						// maxParticles, and all of its slots are written back.
+						// by the same amount to stay in place visually. Only the live particles
+						// are written back.
 						var parts = new ParticleSystem.Particle[ps.maxParticles];
-						ps.GetParticles(parts);
-						for (int i = 0; i < parts.Length; ++i) {
+						int count = ps.GetParticles(parts);
+						for (int i = 0; i < count; ++i) {
 							parts[i].position -= transform.position;
 						}
-						ps.SetParticles(parts, parts.Length);
+						ps.SetParticles(parts, count);
 					}
 				}
 				// The reset comes last because the steps above read transform.position as the

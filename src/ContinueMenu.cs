@@ -135,8 +135,8 @@ public class ContinueMenu : MonoBehaviour {
 
     public void KeyContinuePressed()
     {
-        // Continues is incremented only after the keys are spent.
-        if (GameData.SpendKeys(Mathf.FloorToInt(Mathf.Pow(2f, (float)(GameData.continuesUsed)))))
+        // Keys are spent, and continues incremented, only while the countdown runs.
+        if (time >= 0f && time < waitTime + 0.7f && GameData.SpendKeys(Mathf.FloorToInt(Mathf.Pow(2f, (float)(GameData.continuesUsed)))))
         {
             GameData.continuesUsed++;
             DoContinue();

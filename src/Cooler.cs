@@ -58,6 +58,9 @@ public class Cooler : MonoBehaviour {
 	}
 
 	public void OpenCooler(){
+		// The button goes at once, so a second tap while the coins are on their way opens nothing.
+		if(!button.gameObject.activeSelf) return;
+		button.gameObject.SetActive(false);
 		Debug.Log("OPEN");
 		anim.SetTrigger("open");
 		// Random.Range with ints excludes the upper bound, so this gives 12 to 26 times 10, a

@@ -33,7 +33,7 @@ public class CurrencyUI : MonoBehaviour {
     {
         coins.text = GameData.coinCount.ToString();
         // Width grows by 0.08 per decimal digit; 500 coins gives 3×0.08+0.2 = 0.44.
-        coinBG.fillAmount = 0.08f * Mathf.CeilToInt(Mathf.Log10(GameData.coinCount)) + 0.2f;
+        coinBG.fillAmount = 0.08f * (Mathf.FloorToInt(Mathf.Log10(GameData.coinCount)) + 1) + 0.2f;
         // Results under 0.32 are set to 0.3, which also covers zero coins, where Log10 gives
         // negative infinity.
         if(coinBG.fillAmount < 0.32f) {

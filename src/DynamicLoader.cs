@@ -86,7 +86,7 @@ public class DynamicLoader : MonoBehaviour {
 
     // delete stuff that this script instance instantiated
     void OnDisable () {
-        curEntry.ResetUI();
+        if (curEntry != null) curEntry.ResetUI();
         foreach (LoaderEntry entry in entries) {
             Destroy(entry.obj.gameObject);
             Destroy(entry.gameObject);

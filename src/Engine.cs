@@ -18,7 +18,7 @@ public class Engine : MonoBehaviour {
 		
 		// Both axes share one sine, whose frequency goes from 50 to 100 rad/s as strength goes
 		// from 0 to 1. The amplitude goes from 1 to 4 degrees on z and from 1 to 10 degrees on y.
-		transform.localRotation = Quaternion.Euler(
+		transform.localRotation = startRotation * Quaternion.Euler(
 			Vector3.forward * Mathf.Sin(Time.time *
 			 (50.0f + strength * 50.0f)) * (1.0f + strength * 3.0f) +
             Vector3.up * Mathf.Sin(Time.time *

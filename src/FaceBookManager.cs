@@ -132,7 +132,7 @@ public class FaceBookManager : MonoBehaviour {
 
             foreach (KeyValuePair <string, int> pair in scores) {
                 Debug.Log("WIZ: Trying this");
-                GameData.scores.Add(pair.Key, pair.Value);
+                GameData.scores[pair.Key] = pair.Value;
                 Debug.Log("WIZ: Succeeded this");
             }
             

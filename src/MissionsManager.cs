@@ -63,7 +63,7 @@ public class MissionsManager : MonoBehaviour
         {
             this.goal = goal;
             this.scope = scope;
-            this.modifier = MissionModifier.NONE;
+            this.modifier = modifier;
             this.goalAmount = goalAmount;
             this.goalProgress = goalProgress;
             missionsVersion = version;
@@ -575,8 +575,8 @@ public class MissionsManager : MonoBehaviour
 
     /// <summary>
     /// Marks one mission finished at once. This path does not add to numCompletedMissions and
-    /// raises no progress event. Set completion here raises the multiplier below the cap and
-    /// re-rolls every slot.
+    /// raises no progress event. Set completion here raises the multiplier below the cap, earns the
+    /// free prize at it, and re-rolls every slot.
     /// </summary>
     public void SkipMission(int num)
     {
@@ -604,6 +604,7 @@ public class MissionsManager : MonoBehaviour
             }
             else
             {
+                MissionsManager.earnedFreePrize = true;
                 if(missionSetCompleteDelegate != null)
                     missionSetCompleteDelegate(false);
             }

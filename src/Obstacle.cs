@@ -249,6 +249,8 @@ public class Obstacle : PooledPrefab
 					if (GetComponentInParent<Train> () == null || car != null)
 					{
 						Obstacle[] children = GetComponentsInChildren<Obstacle> ();
+						// Found before Trigger below moves this obstacle out from under its parent.
+						Obstacle parent = transform.parent == null ? null : transform.parent.GetComponentInParent<Obstacle> ();
 						foreach (Obstacle child in children)
 						{
 							// Only the obstacle that was hit plays its sound, so a group breaking
@@ -268,7 +270,6 @@ public class Obstacle : PooledPrefab
 
 						if (triggerParent)
 						{
-							Obstacle parent = GetComponentInParent<Obstacle> ();
 							if (parent != null)
 							{
 								numScreenshots = 2;

@@ -47,8 +47,7 @@ public class ParticleFix : MonoBehaviour
 	{
 		if (particleSystem != null)
 		{
-			// withChildren is not passed, so the system's default for children applies.
-			particleSystem.Stop ();
+			particleSystem.Stop (withChildren);
 		}
 	}
 

@@ -170,7 +170,7 @@ public class PrizeBox : MonoBehaviour
         loadedObj.transform.SetParent((prizeType == PrizeType.CHARACTER) ? charTrans : vehicleTrans);
         loadedObj.transform.localPosition = Vector3.zero;
         // Vehicles are tilted 2 degrees about the forward axis; characters are not rotated.
-        loadedObj.transform.localRotation = Quaternion.AngleAxis((prizeType == PrizeType.CHARACTER) ? 0 : -2, (prizeType == PrizeType.CHARACTER) ? charTrans.forward : vehicleTrans.forward);
+        loadedObj.transform.localRotation = Quaternion.AngleAxis((prizeType == PrizeType.CHARACTER) ? 0 : -2, Vector3.forward);
         loadedObj.transform.localScale = Vector3.one;
         // Put on the UI layer so the prize is rendered by the camera that draws that layer.
         Util.SetLayerRecursively(loadedObj.gameObject, LayerMask.NameToLayer("UI"));

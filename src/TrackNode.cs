@@ -439,10 +439,10 @@ public class TrackNode : MonoBehaviour {
         Vector3 p2 = nextNode.transform.position;
         Vector3 p3 = nextNode.nextNode != null ? nextNode.nextNode.transform.position : nextNode.transform.position + (nextNode.transform.position - transform.position);
 
-        Vector3 up0 = prevNode != null ? prevNode.transform.up : transform.position + (transform.up - nextNode.transform.up);
+        Vector3 up0 = prevNode != null ? prevNode.transform.up : transform.up + (transform.up - nextNode.transform.up);
         Vector3 up1 = transform.up;
         Vector3 up2 = nextNode.transform.up;
-        Vector3 up3 = nextNode.nextNode != null ? nextNode.nextNode.transform.up : nextNode.transform.up + (nextNode.transform.position - transform.up);
+        Vector3 up3 = nextNode.nextNode != null ? nextNode.nextNode.transform.up : nextNode.transform.up + (nextNode.transform.up - transform.up);
         
         verts = new List<Vector3>();
         uvs = new List<Vector2>();
@@ -1940,10 +1940,10 @@ public class TrackNode : MonoBehaviour {
         Vector3 forward = (q2 - q1).normalized;
         progress = actualProgress;
 
-        Vector3 up0 = prevNode != null ? prevNode.transform.up : transform.position + (transform.up - nextNode.transform.up);
+        Vector3 up0 = prevNode != null ? prevNode.transform.up : transform.up + (transform.up - nextNode.transform.up);
         Vector3 up1 = transform.up;
         Vector3 up2 = nextNode.transform.up;
-        Vector3 up3 = nextNode.nextNode != null ? nextNode.nextNode.transform.up : nextNode.transform.up + (nextNode.transform.position - transform.up);
+        Vector3 up3 = nextNode.nextNode != null ? nextNode.nextNode.transform.up : nextNode.transform.up + (nextNode.transform.up - transform.up);
 
         q1 = 0.5f * (
             (2f * p1) +

@@ -68,6 +68,19 @@ public class CrashTests : RunTest
 	}
 
 	[Fact]
+	public void AnObstacleSetToTriggerItsParentBreaksTheParentToo()
+	{
+		StartRun();
+		var parent = Place("hayObjs", -10f).GetComponent<Obstacle>(); // behind the car
+		var hay = Place("hayObjs", 15f).GetComponent<Obstacle>().Set("triggerParent", true);
+		Run("wait 0.1"); // both on the ground first
+		hay.transform.SetParent(parent.transform);
+		CrashInto(hay);
+		Assert.True(parent.Triggered());
+		NoScriptErrors();
+	}
+
+	[Fact]
 	public void SteeringIntoTheFenceBringsAPostDownWithItsBoards()
 	{
 		StartRun();

@@ -149,12 +149,13 @@ public class MenuTests : GameTest
 	{
 		var button = Field<Button>(Find<Cooler>(), "button");
 		Assert.True(button.enabled);
-		Run("click Cooler.OpenCooler");
+		Run("click Cooler.OpenCooler", "click Cooler.OpenCooler");
 		int prize = int.Parse(Shown("CoolerCoins"));
 		Assert.InRange(prize, 120, 260);
 		Assert.Equal(0, prize % 10);
 		Run("wait 2.5");
 		Assert.Equal((300 + prize).ToString(), Shown("CoinText"));
+		Assert.Equal(1, PlayerPrefs.GetInt("coolersOpen"));
 
 		SceneManager.LoadScene("MainMenus"); // the menus again, later
 		Run("wait 0.1");

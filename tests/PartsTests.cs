@@ -165,8 +165,9 @@ public class PartsTests : RunTest
 		var engine = Make<Engine>().Set("exhausts", new[] { exhaust }).Set("maxExhaustRate", 40);
 		engine.SetStrength(0.5f);
 		Assert.Equal(10f, exhaust.emission.rate.constantMax);
+		var rest = engine.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
 		Run("wait 0.1");
-		float angle = Quaternion.Angle(Quaternion.identity, engine.transform.localRotation);
+		float angle = Quaternion.Angle(rest, engine.transform.localRotation);
 		Assert.InRange(angle, 0.001f, 10.2f);
 	}
 

@@ -276,7 +276,9 @@ public class RunTests : RunTest
 		Run("click DeathScene.ParentCharacterToCamera", "wait 3.2");
 		var meter = Field<Image>(Find<ContinueMenu>(), "meter");
 		Assert.Equal(0.5f, meter.fillAmount, 1);
-		Run("wait 2.6", "click ContinueMenu.RewardedAdPressed", "wait 0.1");
+		Run("wait 2.6", "click ContinueMenu.KeyContinuePressed");
+		Assert.Equal(3, GameData.keyCount);
+		Run("click ContinueMenu.RewardedAdPressed", "wait 0.1");
 		Assert.Equal(0f, meter.fillAmount, 1);
 		Assert.True(Field<bool>(car, "dying"));
 		Run("click ContinueMenu.OpenDeathMenu", "wait 3.1");

@@ -32,6 +32,9 @@ public class SocialTests : GameTest
 		Assert.Equal(new[] { "1. Alex 2400", "2. Sam 1000", "3. Jo 800" }, Rows());
 		Assert.False(LoginButtonShown());
 		Assert.Equal(1000, Server().Get(new[] { "1001" })["1001"]); // own best posted
+		Server().Post("1003", 3000);
+		Run("click FaceBookManager.GetScores", "wait 1");
+		Assert.Equal(new[] { "1. Jo 3000", "2. Alex 2400", "3. Sam 1000" }, Rows());
 
 		Run("click HighScoresList.InviteFriendPressed", "wait 0.5");
 		var invite = Assert.Single(FBAccount.AppRequests);

@@ -51,6 +51,45 @@ public class TrackTests : RunTest
 	}
 
 	[Fact]
+	public void ABarnWithBothFencesOnOneSideLaysItsCoinsThroughTheOpenSide()
+	{
+		StartRun();
+		var prefab = Field<Barn>(Field<TrackNode>(car, "curNode"), "barnPrefab");
+		var sides = new HashSet<int>();
+		for (int seed = 0; seed < 100 && sides.Count < 2; seed++)
+		{
+			Random.InitState(seed);
+			var home = new GameObject("home");
+			var barn = Object.Instantiate(prefab, Vector3.right * 500f, Quaternion.identity);
+			barn.transform.SetParent(home.transform);
+			barn.Populate();
+			var left = Field<FencePost[]>(barn, "fencePosts_left");
+			var right = Field<FencePost[]>(barn, "fencePosts_right");
+			// The S or T layout with the fence of rows 0 and 2 on the same side: the open side is the other one.
+			int side = left[0] != null && left[2] != null && left[1] == null ? 1 : right[0] != null && right[2] != null && right[1] == null ? -1 : 0;
+			if (side == 0) continue;
+			sides.Add(side);
+			var middle = Field<Transform[]>(barn, "fencePostOptions_middle")[0].position;
+			var coins = home.GetComponentsInChildren<Pickup>().Where(p => p.name == "Coin(Clone)").ToArray();
+			Assert.Equal(5, coins.Length);
+			Assert.All(coins, c => Assert.True(side * Vector3.Dot(c.transform.position - middle, barn.transform.right) > 0.5f));
+		}
+		Assert.Equal(2, sides.Count);
+	}
+
+	[Fact]
+	public void AwayFromTheOriginTheFirstNodesSidesStayLevel()
+	{
+		StartRun();
+		var first = Object.FindObjectsOfType<TrackNode>().Single(n => n.number == 0);
+		TrackNode.ShiftAll(new Vector3(60f, 0f, 0f));
+		float distance;
+		first.Forward(Vector3.Lerp(first.transform.position, first.nextNode.transform.position, 1f / 3f), out distance);
+		// The boundaries face across the road, level with the node.
+		Assert.InRange(Mathf.Abs(Vector3.Dot(Car.leftBoundary.normal, first.transform.up)), 0f, 0.1f);
+	}
+
+	[Fact]
 	public void AShiftMovesTheNodesAndTheLooseAnimalsOnThemOnce()
 	{
 		StartRun();
