@@ -5,7 +5,7 @@ using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using Xunit;
 
-/// <summary>Jobs 20 (death menu), 21 (prize box) and 22 (no ads), each reached by a run the tornado ends.</summary>
+/// <summary>The death menu, the prize box and no ads, each reached by a run the tornado ends.</summary>
 public class DeathMenuTests : GameTest
 {
 	/// <summary>A run from the menus' play button (or the death menu's play again) that the tornado ends: each

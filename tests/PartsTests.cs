@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 26: the small parts, each through its own component on the object the game has it on (the
+/// <summary>The small parts, each through its own component on the object the game has it on (the
 /// vehicle, a track piece, the camera, the prize crate), or on a small object built after launch.</summary>
 public class PartsTests : RunTest
 {
