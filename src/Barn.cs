@@ -264,7 +264,7 @@ public class Barn : MonoBehaviour
 					// between pos1 and pos2. The endpoints themselves are left empty.
 					for(int i = 1; i < 6; i++)
 					{
-						coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+						coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 						coin.transform.SetParent(transform.parent);
 					}
 				}
@@ -275,7 +275,7 @@ public class Barn : MonoBehaviour
 
 					for(int i = 1; i < 6; i++)
 					{
-						coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+						coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 						coin.transform.SetParent(transform.parent);
 					}
 				}
@@ -287,7 +287,7 @@ public class Barn : MonoBehaviour
 
 				for(int i = 1; i < 6; i++)
 				{
-					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 					coin.transform.SetParent(transform.parent);
 				}
 			}
@@ -298,7 +298,7 @@ public class Barn : MonoBehaviour
 
 				for(int i = 1; i < 6; i++)
 				{
-					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 					coin.transform.SetParent(transform.parent);
 				}
 			}
@@ -418,7 +418,7 @@ public class Barn : MonoBehaviour
 		
 			for(int i = 1; i < 6; i++)
 			{
-				coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+				coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 				coin.transform.SetParent(transform.parent);
 			}
 			break;
@@ -478,7 +478,7 @@ public class Barn : MonoBehaviour
 
 				for(int i = 1; i < 6; i++)
 				{
-					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 					coin.transform.SetParent(transform.parent);
 				}
 
@@ -536,7 +536,7 @@ public class Barn : MonoBehaviour
 
 				for(int i = 1; i < 6; i++)
 				{
-					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+					coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 					coin.transform.SetParent(transform.parent);
 				}
 
@@ -599,7 +599,7 @@ public class Barn : MonoBehaviour
 
 			for(int i = 1; i < 6; i++)
 			{
-				coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, (float)i/6f) + Vector3.up*3f, transform.rotation);
+				coin = ObjectPoolManager.CreatePooled(coinPrefab, Vector3.Lerp(pos1, pos2, i/6f) + Vector3.up*3f, transform.rotation);
 				coin.transform.SetParent(transform.parent);
 			}
 			break;
@@ -697,7 +697,7 @@ public class Barn : MonoBehaviour
 				// maxAnimals. It can reach maxAnimals + 1 when the roll lands exactly on the top
 				// value. For chickens, a roll of 3.7 gives 3. Mathf.Max keeps the count at least
 				// 1.
-				int amount = (int)Mathf.Max(1f, Random.Range(1f, (float)(maxAnimals + 1)));
+				int amount = (int)Mathf.Max(1f, Random.Range(1f, maxAnimals + 1));
 				for(int j = 0; j < amount; j++)
 				{
 					GameObject animal = ObjectPoolManager.CreatePooled(animalPrefab, placePositions[i] + Vector3.up*3f + (Quaternion.Euler(Random.Range(0f, 360f)*Vector3.up))*transform.forward*Random.Range(0.5f, 2f), (Quaternion.Euler(Vector3.up*Random.Range(0f, 360f)))*Quaternion.identity);

@@ -60,7 +60,7 @@ public class ContinueMenu : MonoBehaviour {
         watchingAd = false;
         keyText.text = GameData.keyCount.ToString();
         // Key cost doubles with each continue used: 1, 2, 4, 8.
-        keyCostText.text = Mathf.Pow(2f, (float)(GameData.continuesUsed)).ToString();
+        keyCostText.text = Mathf.Pow(2f, GameData.continuesUsed).ToString();
         // The ad option is offered only for the first continue, and only when a rewarded ad is
         // loaded.
         if (GameData.continuesUsed == 0 && AdController.IsRewardedLoaded())
@@ -136,7 +136,7 @@ public class ContinueMenu : MonoBehaviour {
     public void KeyContinuePressed()
     {
         // Keys are spent, and continues incremented, only while the countdown runs.
-        if (time >= 0f && time < waitTime + 0.7f && GameData.SpendKeys(Mathf.FloorToInt(Mathf.Pow(2f, (float)(GameData.continuesUsed)))))
+        if (time >= 0f && time < waitTime + 0.7f && GameData.SpendKeys(Mathf.FloorToInt(Mathf.Pow(2f, GameData.continuesUsed))))
         {
             GameData.continuesUsed++;
             DoContinue();

@@ -1310,7 +1310,6 @@ public class TrackNode : MonoBehaviour {
                             }
                         } else if (objV < crossingStartV - 0.05f || objV > crossingEndV + 0.05f) {
                             // start or end of river
-                            GameObject go = null;
                             if (u < crossingStartU - 0.1f || u > crossingEndU + 0.1f) {
                                 // outside range
                                 if (outsideObjs.Length > 0) {
@@ -1367,7 +1366,6 @@ public class TrackNode : MonoBehaviour {
                             cancel = true;
                         }
                         if (!cancel) {
-                            GameObject go = null;
                             if (inside) {
                                 if (insideObjs.Length > 0) {
                                     StartCoroutine(StaggeredInstantiate(insideObjs[Random.Range(0, insideObjs.Length)], transform.position + transform.forward * nodeSpacing * objV + transform.right * (-width * 0.5f + u * width * 1f) + transform.up * 10f, transform.rotation, true));
@@ -1414,13 +1412,6 @@ public class TrackNode : MonoBehaviour {
                     }
                 }
 
-                bool inside = true;
-                if (u < leftPostX) {
-                    inside = false;
-                } else if (u > rightPostX) {
-                    inside = false;
-                }
-                
                 bool cancel = false;
                 foreach (Vector2 position in largeObjsPositions) {
                     if (Mathf.Abs(u - position.x) < 0.2f && Mathf.Abs(pickupV - position.y) < 0.1f) {
@@ -1487,7 +1478,7 @@ public class TrackNode : MonoBehaviour {
                 } else {
                     // numLines is at least 3 here, so the divisor is never zero. For example, 3
                     // lines give u = 0.2, 0.5 and 0.8.
-                    coinU = Mathf.Lerp(0.2f, 0.8f, (float)i / (numLines - 1f));
+                    coinU = Mathf.Lerp(0.2f, 0.8f, i / (numLines - 1f));
                 }
 
 
@@ -1901,7 +1892,6 @@ public class TrackNode : MonoBehaviour {
 
         Vector3 direction = nextNode.transform.position - transform.position;
         Vector3 current = Vector3.Project(pos - transform.position, direction);
-        bool pastNode = false;
         
         float progress = current.magnitude / direction.magnitude;
         if (progress >= 1f) {
@@ -2065,7 +2055,7 @@ public class TrackNode : MonoBehaviour {
             // hitting something
         } else {
             for (int i = 0; i < numObjs; i++) {
-                Vector3 midPoint = Vector3.Lerp(start, end, (float)i / (float)(numObjs - 1));
+                Vector3 midPoint = Vector3.Lerp(start, end, (float)i / (numObjs - 1));
                 GameObject go = Instantiate(airCoinObj, midPoint, Quaternion.LookRotation(-dir));
                 go.transform.SetParent(transform);
             }
@@ -2128,7 +2118,6 @@ public class TrackNode : MonoBehaviour {
             direction = transform.forward.normalized * nodeSpacing;
         }
         Vector3 current = Vector3.Project(pos - transform.position, direction);
-        bool pastNode = false;
         float p = current.magnitude / direction.magnitude;
         return p;
     }
