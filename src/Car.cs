@@ -93,19 +93,19 @@ public class Car : MonoBehaviour {
 	
 	private Rigidbody rb;
 
-	struct RigidbodyStuff {
+	struct RigidbodyParts {
 		public Rigidbody rigidbody;
-		public List<Stuff> stuff;
+		public List<DetachedPart> parts;
 	}
 
-	struct Stuff {
+	struct DetachedPart {
 		public Transform transform;
 		public Vector3 localPosition;
 		public Vector3 localScale;
 		public Quaternion localRotation;
 	}
 
-	private List<RigidbodyStuff> characterRigidbodyStuff = new List<RigidbodyStuff>();
+	private List<RigidbodyParts> characterRigidbodyParts = new List<RigidbodyParts>();
 
 	public static Car Load(string id) {
 		LoadedObject obj = LoadedObject.Create("Prefabs/Vehicles/Gameplay", id);
@@ -524,9 +524,9 @@ public class Car : MonoBehaviour {
 						Rigidbody[] prbs = characters.GetComponentsInChildren<Rigidbody>(true);
 						foreach (Rigidbody rb in prbs) {
 							rb.gameObject.SetActive(true);
-							foreach (RigidbodyStuff rs in characterRigidbodyStuff) {
+							foreach (RigidbodyParts rs in characterRigidbodyParts) {
 								if (rs.rigidbody == rb) {
-									foreach (Stuff s in rs.stuff) {
+									foreach (DetachedPart s in rs.parts) {
 										// Re-attaches the parts detached when the rocket started,
 										// restoring their saved local pose.
 										s.transform.SetParent(rb.transform);
@@ -538,7 +538,7 @@ public class Car : MonoBehaviour {
 								}
 							}
 						}
-						characterRigidbodyStuff.Clear();
+						characterRigidbodyParts.Clear();
 						if (rocketEffects != null) {
 							rocketEffects.StopEffect();
 						}
@@ -767,25 +767,25 @@ public class Car : MonoBehaviour {
 				foreach (Rigidbody rb in GetComponentsInChildren<Rigidbody>()) {
 					rb.useGravity = false;
 				}
-				characterRigidbodyStuff.Clear();
+				characterRigidbodyParts.Clear();
 				Rigidbody[] prbs = characters.GetComponentsInChildren<Rigidbody>(true);
 				foreach (Rigidbody rb in prbs) {
-					var rs = new RigidbodyStuff();
+					var rs = new RigidbodyParts();
 					rs.rigidbody = rb;
-					rs.stuff = new List<Stuff>();
+					rs.parts = new List<DetachedPart>();
 					// The children of each character rigidbody are detached into its parent, with
 					// their local pose saved, before the body is deactivated. This keeps the
 					// visible parts while their physics is off during the rocket.
 					while (rb.transform.childCount > 0) {
-						var s = new Stuff();
+						var s = new DetachedPart();
 						s.transform = rb.transform.GetChild(0);
 						s.localPosition = s.transform.localPosition;
 						s.localRotation = s.transform.localRotation;
 						s.localScale = s.transform.localScale;
 						s.transform.SetParent(rb.transform.parent);
-						rs.stuff.Add(s);
+						rs.parts.Add(s);
 					}
-					characterRigidbodyStuff.Add(rs);
+					characterRigidbodyParts.Add(rs);
 					rb.gameObject.SetActive(false);
 				}
 				if (rocketEffects != null) {
