@@ -29,7 +29,7 @@ public class CharacterMenu : MonoBehaviour
     /// </summary>
     public static CharacterMenu characterMenu;
 
-    private Animation cg;
+    private Animation anim;
     private GameObject activeMenu;
 
     public static CharacterMenu Instance()
@@ -45,13 +45,13 @@ public class CharacterMenu : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
-        cg = GetComponent<Animation>();
+        anim = GetComponent<Animation>();
 	}
 
     public void OpenMenu()
     {
         // PlayQueued waits for a running fade to end instead of cutting it off.
-        cg.PlayQueued("FadeIn");
+        anim.PlayQueued("FadeIn");
         // The menu always opens on the vehicle tab.
         SetupVehicleSubmenu();
     }
@@ -60,7 +60,7 @@ public class CharacterMenu : MonoBehaviour
     {
         characterSubmenu.SetActive(false);
         vehicleSubmenu.SetActive(false);
-        cg.PlayQueued("FadeOut");
+        anim.PlayQueued("FadeOut");
     }
 
     public void CloseMenuNoFade()
