@@ -234,7 +234,7 @@ public class Bridge : MonoBehaviour {
 			}
 			
 			if (blockerObj != null) {
-				InvisibleWall wallInstance = Instantiate(blockerObj) as InvisibleWall;
+				InvisibleWall wallInstance = Instantiate(blockerObj);
 				// Blocker is centered on the deck with averaged width and length and a height of
 				// 10.
 				wallInstance.Fit((p0 + p1 + p2 + p3)/4, (p0 - p1 + (p2 - p3)) / 2, normal, (Vector3.Distance(p0, p1) + Vector3.Distance(p2, p3)) / 2, (Vector3.Distance(p0, p2) + Vector3.Distance(p1, p3)) / 2, 10);

@@ -39,7 +39,7 @@ public class ObjectPool : MonoBehaviour
 		
 		if (pool.Count < 1)
 		{
-			retVal = Object.Instantiate(prefab, position, rotation) as GameObject;
+			retVal = Object.Instantiate(prefab, position, rotation);
 		}
 		else
 		{

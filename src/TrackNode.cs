@@ -1496,7 +1496,6 @@ public class TrackNode : MonoBehaviour {
                     }
                 }
 
-                float off = 0f;
                 if (!cancel) {
                     // instantiate a bunch of other coins
                     GameObject spawn = null;
@@ -1580,7 +1579,6 @@ public class TrackNode : MonoBehaviour {
                                 lastPickup = spawn;
                             }
 
-                            off += 0.07f;
                         } else {
                             break;
                         }
