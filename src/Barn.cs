@@ -703,10 +703,10 @@ public class Barn : MonoBehaviour
 					GameObject animal = ObjectPoolManager.CreatePooled(animalPrefab, placePositions[i] + Vector3.up*3f + (Quaternion.Euler(Random.Range(0f, 360f)*Vector3.up))*transform.forward*Random.Range(0.5f, 2f), (Quaternion.Euler(Vector3.up*Random.Range(0f, 360f)))*Quaternion.identity);
 					animal.transform.SetParent(transform.parent);
 
-					Animal creaturem = animal.GetComponent<Animal>();
+					Animal creature = animal.GetComponent<Animal>();
 					// Each animal records the TrackNode found on this object or its parents. If no
 					// TrackNode exists, this field is null.
-					creaturem.creatorNode = GetComponentInParent<TrackNode>();
+					creature.creatorNode = GetComponentInParent<TrackNode>();
 				}
 			}
 		}

@@ -87,13 +87,13 @@ public class Dog : Animal {
             if (hitColliders.Length > 0) {
                 // The collider may sit on a child, so the Car is found in its parents. The car
                 // also needs a Rigidbody.
-                Car col = hitColliders[0].gameObject.GetComponentInParent<Car>();
-                if (col != null) {
+                Car car = hitColliders[0].gameObject.GetComponentInParent<Car>();
+                if (car != null) {
                     // Aims where the car will be in 0.25 s. At 20 units/s that is 5 units ahead,
                     // flattened to a horizontal unit vector.
                     Vector3 dir =
-                	    col.transform.position +
-                	    col.gameObject.GetComponent<Rigidbody>().velocity * 0.25f
+                	    car.transform.position +
+                	    car.gameObject.GetComponent<Rigidbody>().velocity * 0.25f
                 	    - transform.position;
                     dir.y = 0.0f;
                     dir.Normalize();
