@@ -136,14 +136,7 @@ public class CameraFollow : MonoBehaviour {
 			return;
 		}
 		
-		Vector3 focusPoint = Vector3.right;
-		
 		if (forward.magnitude > 0.1f) {
-			float signedAngle = Util.AngleSigned(forward, objectToFollow.transform.forward, Vector3.up);
-			float leftRight = Mathf.Clamp(signedAngle/30, -1, 1);
-			
-			focusPoint *= leftRight * 1f;
-			
 			Quaternion forwardRot = Quaternion.LookRotation(forward);
 			// Turn speed grows with the square of the angle gap: 45 degrees or more turns at 100
 			// degrees per second, 22.5 at 25.
@@ -152,7 +145,6 @@ public class CameraFollow : MonoBehaviour {
 			slerpValue *= 100;
 			transform.rotation = Quaternion.RotateTowards(transform.rotation, forwardRot, Time.deltaTime * slerpValue);
 		}
-		focusPoint = Vector3.zero;
 		
 		// Swings the offset toward the track direction at one unit per second, so sharp turns lag.
 		curOffset = Vector3.MoveTowards(curOffset, Quaternion.LookRotation(forward) * offset, Time.deltaTime);

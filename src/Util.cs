@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Small transform and vector helpers shared by the scripts.
+/// Small transform and hierarchy helpers shared by the scripts.
 /// </summary>
 public static class Util
 {
@@ -33,15 +33,6 @@ public static class Util
 			}
 		}
 		return null;
-	}
-
-	/// <summary>
-	/// The angle from one vector to the other in degrees, positive when turning about normal the
-	/// way Vector3.Cross(from, to) points.
-	/// </summary>
-	public static float AngleSigned(Vector3 from, Vector3 to, Vector3 normal)
-	{
-		return Vector3.Angle(from, to) * Mathf.Sign(Vector3.Dot(normal, Vector3.Cross(from, to)));
 	}
 
 	/// <summary>
