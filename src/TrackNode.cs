@@ -507,7 +507,7 @@ public class TrackNode : MonoBehaviour {
                 tangent = (q - q1);
             }
 
-            Vector3 right = Vector3.Cross(tangent, up).normalized;
+            Vector3 left = Vector3.Cross(tangent, up).normalized;
 
             // The first row reuses the previous node's last row verbatim, so the two meshes share
             // exact seam positions. The continue also skips fence placement for this row.
@@ -542,8 +542,8 @@ public class TrackNode : MonoBehaviour {
                 continue;
             }
 
-            Vector3 l = q + right * width * 0.5f;
-            Vector3 r = q - right * width * 0.5f;
+            Vector3 l = q + left * width * 0.5f;
+            Vector3 r = q - left * width * 0.5f;
             // contourA and contourB are the first interior columns in from each edge. Fence posts
             // are interpolated between them.
             Vector3 contourA = Vector3.Lerp(l, r, 1f / contourDivisions);
@@ -763,7 +763,7 @@ public class TrackNode : MonoBehaviour {
                                 break;
                         }
                     }
-                    Vector3 v = l + right * 20f + slopeThickness * up - right * slopeOffset;
+                    Vector3 v = l + left * 20f + slopeThickness * up - left * slopeOffset;
                     verts.Add(v);
 
                     if (crossingType == CrossingType.HayStart) {
@@ -795,7 +795,7 @@ public class TrackNode : MonoBehaviour {
 
                     // For the water outline, the edge point is taken 20 units back in from the
                     // embankment vertex.
-                    v = v + right * 20f;
+                    v = v + left * 20f;
 
                     if (crossingType == CrossingType.River) {
                         if (i == crossingStartSegment) {
@@ -827,7 +827,7 @@ public class TrackNode : MonoBehaviour {
                         }
                     }
 
-                    Vector3 v = r - right * 20f + slopeThickness * up + right * slopeOffset;
+                    Vector3 v = r - left * 20f + slopeThickness * up + left * slopeOffset;
                     verts.Add(v);
 
                     if (crossingType == CrossingType.HayStart) {
@@ -854,7 +854,7 @@ public class TrackNode : MonoBehaviour {
                     }
                     colors.Add(new Color32((byte)(leftPostX * 255), (byte)(rightPostX * 255), (byte)(cy * 255), detail));
 
-                    v = v - right * 20f;
+                    v = v - left * 20f;
 
                     if (crossingType == CrossingType.River) {
                         if (i == crossingStartSegment) {
@@ -1946,30 +1946,30 @@ public class TrackNode : MonoBehaviour {
             (-up0 + 3f * up1 - 3f * up2 + up3) * progress * progress * progress
         );
 
-        Vector3 right = Vector3.Cross(forward, up).normalized;
+        Vector3 left = Vector3.Cross(forward, up).normalized;
         
         // The camera is held to the middle 60% of the track, the car to its full width.
-        CameraFollow.leftPlane = new Plane(right, q1 - right * width * 0.3f);
-        CameraFollow.rightPlane = new Plane(-right, q1 + right * width * 0.3f);
+        CameraFollow.leftPlane = new Plane(-left, q1 + left * width * 0.3f);
+        CameraFollow.rightPlane = new Plane(left, q1 - left * width * 0.3f);
 
-        Car.leftBoundary = new Plane (right, q1 - right * width * 0.5f);
-        Car.rightBoundary = new Plane (-right, q1 + right * width * 0.5f);
+        Car.leftBoundary = new Plane (-left, q1 + left * width * 0.5f);
+        Car.rightBoundary = new Plane (left, q1 - left * width * 0.5f);
 
         float cwidth;
         float ccenter;
         FenceParameters(d, out cwidth, out ccenter);
 
         // Offset of the fence-corridor center from the track center. For example, ccenter = 0.4
-        // shifts the center 0.1·width toward right.
+        // shifts the center 0.1·width toward the left.
         float n = 0.5f - ccenter;
-        Vector3 c = q1 + right * n * width;
+        Vector3 c = q1 + left * n * width;
 
         Debug.DrawLine(centerPt, c, Color.red, 1f);
         centerPt = c;
         
         debugPt = c + up * 3f;
 
-        center = new Plane(right, c);
+        center = new Plane(left, c);
 
         // A zero direction would break LookRotation users, so the last good value is kept.
         if (forward != Vector3.zero) {
@@ -2043,10 +2043,10 @@ public class TrackNode : MonoBehaviour {
         Vector3 start = GetPointOnSpline(coinV, out tn) + Vector3.up * 3.5f;
         Vector3 end = GetPointOnSpline(hV, out tn) + Vector3.up * 3.5f;
         Vector3 dir = (end - start).normalized;
-        Vector3 right = Vector3.Cross(dir, Vector3.up);
+        Vector3 left = Vector3.Cross(dir, Vector3.up);
         float offset = Random.Range(-0.25f, 0.25f);
-        start += right * offset * width;
-        end += right * offset * width;
+        start += left * offset * width;
+        end += left * offset * width;
         // The line is skipped if a 0.5-radius capsule along it touches track or obstacles. The
         // node is still marked as done.
         if (Physics.CheckCapsule(start, end, 0.5f, (1 << LayerMask.NameToLayer("Track")) | (1 << LayerMask.NameToLayer("Obstacles")))) {

@@ -59,8 +59,8 @@ public class PartsTests : RunTest
 		Run("wait 0.25");
 		Near(new Vector3(0.5f, 0, 0), camera.localPosition);   // 2 units a second back to where it started
 		Run("hold LeftArrow 3");   // the car and the rig past the middle 60% of the track
-		Assert.True(Inside(CameraFollow.rightPlane, camera.parent.position) < -1f);
-		Assert.InRange(Inside(CameraFollow.rightPlane, camera.position), -0.01f, 0.01f);
+		Assert.True(Inside(CameraFollow.leftPlane, camera.parent.position) < -1f);
+		Assert.InRange(Inside(CameraFollow.leftPlane, camera.position), -0.01f, 0.01f);
 	}
 
 	[Fact]
